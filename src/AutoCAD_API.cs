@@ -281,7 +281,7 @@ namespace syvavel
                 {
                     // The transaction is never committed. That is acceptable here because the
                     // object is only read.
-                    var entity = (Entity) Tx.GetObject(objectId, OpenMode.ForRead);
+                    var entity = (Autodesk.AutoCAD.DatabaseServices.Entity) Tx.GetObject(objectId, OpenMode.ForRead);
                     ResultBuffer RB = entity.GetXDataForApplication(nameAppXData);
                     if (RB != null)
                     {
@@ -315,7 +315,7 @@ namespace syvavel
 
             using (Transaction Tx = acCurDb.TransactionManager.StartTransaction())
             {
-                var entity = (Entity) Tx.GetObject(objectId, OpenMode.ForWrite);
+                var entity = (Autodesk.AutoCAD.DatabaseServices.Entity) Tx.GetObject(objectId, OpenMode.ForWrite);
 
                 // The application name must be registered in the RegApp table before extended data
                 // can use it. It is added only when it is missing.
@@ -357,7 +357,7 @@ namespace syvavel
                 {
                     try
                     {
-                        var entity = (Entity)Tx.GetObject(objectId, OpenMode.ForRead);
+                        var entity = (Autodesk.AutoCAD.DatabaseServices.Entity)Tx.GetObject(objectId, OpenMode.ForRead);
 
                         ResultBuffer acRb = entity.GetXDataForApplication(nameAppXData);
                         if (acRb != null)

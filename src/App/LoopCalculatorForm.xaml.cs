@@ -19,7 +19,7 @@ namespace syvavel.App
 
         List<Autodesk.AutoCAD.DatabaseServices.Polyline> selectionLine;
 
-        List<Entity.CableLoopDB> resultCableLoops;
+        List<syvavel.Entity.CableLoopDB> resultCableLoops;
 
         private void LoopCalculatorForm_Loader(object sender, EventArgs e)
         {
@@ -109,7 +109,7 @@ namespace syvavel.App
             cbCabelLoop.SelectedValuePath = "ID";
             // A group with no loops leaves nothing selected, so applying does nothing.
             if (cbCabelLoop.Items.Count == 0) return;
-            cbCabelLoop.Text = (cbCabelLoop.Items[0] as Entity.CableLoopDB).MARK;
+            cbCabelLoop.Text = (cbCabelLoop.Items[0] as syvavel.Entity.CableLoopDB).MARK;
         }
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
@@ -117,7 +117,7 @@ namespace syvavel.App
             List<string> xData = new List<string> { "ITVtitlecable", "ITVmarkcable",
                 "ITVnumberofcorescable", "ITVconductorareacable", "ITVmanufacturercable" };
 
-            var cableLoop = cbCabelLoop.SelectedItem as Entity.CableLoopDB;
+            var cableLoop = cbCabelLoop.SelectedItem as syvavel.Entity.CableLoopDB;
             // Nothing is written until a loop is chosen and polylines have been picked.
             if (cableLoop == null || selectionLine == null) return;
 

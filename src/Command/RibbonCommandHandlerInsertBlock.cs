@@ -21,7 +21,6 @@ using syvavel.Helpers;
 using System.IO;
 using syvavel.Entity;
 using syvavel.DataConnection;
-using syvavel.Helpers.Interface;
 
 namespace syvavel.Command
 {

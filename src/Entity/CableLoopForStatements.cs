@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Autodesk.AutoCAD.DatabaseServices;
-using syvavel.Functions;
 
 namespace syvavel.Entity
 {

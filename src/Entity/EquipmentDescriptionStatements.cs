@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using syvavel.Functions;
 
 namespace syvavel.Entity
 {

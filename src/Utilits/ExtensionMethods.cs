@@ -13,6 +13,21 @@ namespace syvavel.Utilits
     public static class ExtensionMethods
     {
         /// <summary>
+        /// Синхронизация атрибутов вне транзакции вызывающего: the record's drawing becomes the
+        /// working database while its own transaction synchronizes and commits. The three flags
+        /// follow the host's ATTSYNC call shape; every reference is synchronized.
+        /// </summary>
+        public static void AttSync(this BlockTableRecord target, bool directOnly, bool removeSuperfluous, bool setAttDefValues)
+        {
+            using (new WorkingDatabaseSwitcher(target.Database))
+            using (var tr = target.Database.TransactionManager.StartTransaction())
+            {
+                target.SynchronizeAttributes();
+                tr.Commit();
+            }
+        }
+
+        /// <summary>
         ///     Синхронизация атрибутов. Атрибуты блоков, уже
         ///     вставленных в чертеж, приводятся к виду,
         ///     описанному в определении блока, с
