@@ -18,6 +18,7 @@ namespace syvavel
         public AutomaticLoopNumberingForms()
         {
             InitializeComponent();
+            Notify += changeEventDocument;
         }
 
         #region [Поля]   
@@ -198,6 +199,7 @@ namespace syvavel
 
                     Utils.NumberingLoop(isLoop, select, panelNum, startNumber1, _1numberingDirection, startNumber2,
                         _2numberingDirection);
+                    ToolbarRubicon.ChangeEvent();
                     Mouse.OverrideCursor = null;
                     changeEventDocument();
                 }

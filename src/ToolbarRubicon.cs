@@ -536,7 +536,6 @@ namespace syvavel
                 splitBrandButton.ListButtonStyle = Autodesk.Private.Windows.RibbonListButtonStyle.Regular;
                 splitBrandButton.ResizeStyle = RibbonItemResizeStyles.NoResize;
                 splitBrandButton.ListStyle = RibbonSplitButtonListStyle.List;
-                splitBrandButton.CurrentChanged += new EventHandler<RibbonPropertyChangedEventArgs>(OnCurrentChanged);
 
                 /*Кнопка Рубикон Продуктов*/
                 rToolTip = new RibbonToolTip();
@@ -606,10 +605,11 @@ namespace syvavel
 
                 /* Текущее значение*/
                 splitBrandButton.Current = brandCurrent;                
+                splitBrandButton.CurrentChanged += new EventHandler<RibbonPropertyChangedEventArgs>(OnCurrentChanged);
                 
                 // Rubicon panels are added only for a saved "Рубикон", matching what
-                // OnCurrentChanged would add. Assigning Current above may raise CurrentChanged,
-                // which could add them a second time.
+                // OnCurrentChanged would add. CurrentChanged is subscribed after Current is set,
+                // so they are added once here.
                 if(Properties.Settings.Default.ActiveTab == "Рубикон")
                 {
                     CreatePanelBrendRubicon();

@@ -257,7 +257,7 @@ namespace syvavel.Helpers
             // These four queries pick out the devices that need extra base or mounting-kit rows,
             // which are added after the equipment groups.
             var aPartRing = equipmentSpecifications.Where(x => x.VisibilityName.Contains("А2ДПИ (на подвесном потолке)"));
-            var aPart = equipmentSpecifications.Where(x => x.Mark == "A2ДПИ" && !x.VisibilityName.Contains("А2ДПИ (на подвесном потолке)"));
+            var aPart = equipmentSpecifications.Where(x => x.Mark == "А2ДПИ" && !x.VisibilityName.Contains("А2ДПИ (на подвесном потолке)"));
 
             var aTPart = equipmentSpecifications.Where(x => x.VisibilityName.Contains("АТИ (на подвесном потолке)") || x.VisibilityName.Contains("А3ДПИ (на подвесном потолке)"));
             var aTPart1 = equipmentSpecifications.Where(x => x.Mark == "А3ДПИ" || x.Mark == "АТИ");
@@ -380,8 +380,8 @@ namespace syvavel.Helpers
                                     number++;
                                     row++;
                                 }
-                                // The aPart query compares Mark with the literal "A2ДПИ" and
-                                // excludes the ceiling-mounted variant.
+                                // The aPart query compares Mark with "А2ДПИ" and excludes the
+                                // ceiling-mounted variant.
                                 bool a2 = aPart.Any();
                                 if (a2)
                                 {

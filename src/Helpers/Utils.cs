@@ -1450,13 +1450,13 @@ namespace syvavel.Helpers
                 }
                 AutoCAD_API.AddXdata(panel.BlockRefPanel.ObjectId, "ITVnumberingordeby", numberingordeby);
 
-                // Numbering runs only when the device count plus the start number is at most 255.
-                // For example, 250 devices starting at 10 gives 260, which reports an excess of 5
-                // and leaves the whole loop unnumbered.
-                if (closeBlockUGO.Count + startNumber1 > 255)
+                // Numbering runs only when the last address, the start number plus the device count
+                // less one, is at most 255. For example, 250 devices starting at 10 end at 259,
+                // which reports an excess of 4 and leaves the whole loop unnumbered.
+                if (closeBlockUGO.Count + startNumber1 - 1 > 255)
                 {
                     MessageBox.Show(
-                        $"Адресное пространство приемно-контрольного прибора АШ{panelNumber}.1 превышено на - {(closeBlockUGO.Count + startNumber1) - 255} АУ. Необходимо отключить лишние АУ от шлейфа и повторить нумерацию заново.\n *АУ - адресное устройство."
+                        $"Адресное пространство приемно-контрольного прибора АШ{panelNumber}.1 превышено на - {(closeBlockUGO.Count + startNumber1 - 1) - 255} АУ. Необходимо отключить лишние АУ от шлейфа и повторить нумерацию заново.\n *АУ - адресное устройство."
                         , "Предупреждение", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 else
@@ -1509,10 +1509,10 @@ namespace syvavel.Helpers
                 {
                     // Loop 2 has the same 255 rule. Loop 2 is checked separately, so one loop can
                     // be numbered while the other is refused.
-                    if (closeBlockUGO2.Count + startNumber2 > 255)
+                    if (closeBlockUGO2.Count + startNumber2 - 1 > 255)
                     {
                         MessageBox.Show(
-                            $"Адресное пространство приемно-контрольного прибора АШ{panelNumber}.2 превышено на - {(closeBlockUGO2.Count + startNumber2) - 255} АУ. Необходимо отключить лишние АУ от шлейфа и повторить нумерацию заново.\n *АУ - адресное устройство.",
+                            $"Адресное пространство приемно-контрольного прибора АШ{panelNumber}.2 превышено на - {(closeBlockUGO2.Count + startNumber2 - 1) - 255} АУ. Необходимо отключить лишние АУ от шлейфа и повторить нумерацию заново.\n *АУ - адресное устройство.",
                              "Предупреждение", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
                     else

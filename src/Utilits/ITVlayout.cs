@@ -45,12 +45,12 @@ namespace syvavel.Utilits
                 case 1:
                     {
 
-                        layoutName = ChooseExtLayout();
-                        if (string.IsNullOrEmpty(layoutName))
-                            return;
                         Frames = Path.GetDirectoryName(
                         Assembly.GetExecutingAssembly().Location)
                         + @"\Resources\Framework\Frames(F3).dwg";
+                        layoutName = ChooseExtLayout();
+                        if (string.IsNullOrEmpty(layoutName))
+                            return;
                         ImportLayout(layoutName);
 
                     }
@@ -58,12 +58,12 @@ namespace syvavel.Utilits
                 case 2:
                     {
 
-                        layoutName = ChooseExtLayout();
-                        if (string.IsNullOrEmpty(layoutName))
-                            return;
                         Frames = Path.GetDirectoryName(
                         Assembly.GetExecutingAssembly().Location)
                         + @"\Resources\Framework\Frames(F6).dwg";
+                        layoutName = ChooseExtLayout();
+                        if (string.IsNullOrEmpty(layoutName))
+                            return;
                         ImportLayout(layoutName);
                     }
                     break;
