@@ -42,3 +42,83 @@ namespace syvavel.Tests
         }
     }
 }
+
+namespace syvavel.Tests
+{
+    public class LoopTopologyAndXDataTests
+    {
+        private static Entity.ControlPanel Panel(Autodesk.AutoCAD.ApplicationServices.Document doc, params double[][] cables)
+        {
+            var d = new DrawingBuilder(doc.Database);
+            d.Insert(d.Block("KA2", new[] { "УГО сетевого контроллера КА2" }), 0, 0, "УГО сетевого контроллера КА2", "КА2-3");
+            foreach (var c in cables) d.Cable("Шлейф", c);
+            return Utils.ConnectCableToPanel(Assert.Single(Utils.GetAllPanels()));
+        }
+
+        [Fact]
+        public void RaysAreToldFromRingsAndExtraCables()
+        {
+            double[] ray1 = { 2, 0, 100, 0 }, ray2 = { 0, 2, 0, 100 }, ray3 = { -2, 0, -100, 0 }, far = { 50, 50, 60, 60 };
+            var one = Panel(Host.NewDrawing(), ray1, far);
+            Assert.Equal(1, one.Loop_1.ConnectionPoints);
+            Assert.Null(one.Loop_2);
+            var two = Panel(Host.NewDrawing(), ray1, ray2);
+            Assert.NotNull(two.Loop_1);
+            Assert.Equal(98, two.LoopLength_2, 6);
+            var none = Panel(Host.NewDrawing(), far);
+            Assert.Null(none.Loop_1);
+            Assert.Null(none.Loop_2);
+            var three = Panel(Host.NewDrawing(), ray1, ray2, ray3);
+            Assert.Null(three.Loop_1);
+            Assert.Equal(100, three.Loop_2.PolylineModel.GetPoint3dAt(1).Y);
+        }
+
+        [Fact]
+        public void XDataHelpersReplaceAndRemoveOneApplication()
+        {
+            var doc = Host.NewDrawing();
+            var line = new DrawingBuilder(doc.Database).Cable("Шлейф", new double[] { 0, 0, 1, 0 });
+            AutoCAD_API.AddXdata(line, "ITVloopnumber", "АШ1.1");
+            AutoCAD_API.AddXdata(line, "ITVpanelnumber", "1");
+            AutoCAD_API.AddXdata(line, "ITVloopnumber", "АШ1.2");
+            Assert.Equal("АШ1.2", AutoCAD_API.GetXData(line, "ITVloopnumber"));
+            AutoCAD_API.RemoveXdata(line, "ITVloopnumber");
+            AutoCAD_API.RemoveXdata(line, "ITVnothing");
+            Assert.Null(AutoCAD_API.GetXData(line, "ITVloopnumber"));
+            Assert.Equal("1", AutoCAD_API.GetXData(line, "ITVpanelnumber"));
+            using (var tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                Assert.True(((RegAppTable)tr.GetObject(doc.Database.RegAppTableId, OpenMode.ForRead)).Has("ITVpanelnumber"));
+            }
+        }
+
+        [Fact]
+        public void AttributeAndDefinitionHelpersFollowTheirRules()
+        {
+            var doc = Host.NewDrawing();
+            var d = new DrawingBuilder(doc.Database);
+            var block = d.Block("A2DPI", new[] { "УГО дымового извещателя А2ДПИ" }, "ДПИ");
+            var id = d.Insert(block, 0, 0, "УГО дымового извещателя А2ДПИ", "старое");
+            var bare = d.Insert(d.Block("BARE", new[] { "x" }), 5, 0, "x");
+            using (var tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var br = (BlockReference)tr.GetObject(id, OpenMode.ForWrite);
+                var second = new AttributeReference { Tag = "UGOREDUCTION", TextString = "второе" };
+                br.AttributeCollection.AppendAttribute(second);
+                // the definition's xdata, not the reference's
+                Assert.Equal("ДПИ", AutoCAD_API.GetXDataBlockDescription("ITVreduction", tr, br));
+                Assert.Equal("", AutoCAD_API.GetXDataBlockDescription("ITVreduction", tr, (BlockReference)tr.GetObject(bare, OpenMode.ForRead)));
+                Assert.Equal("старое", AutoCAD_API.GetValueAttribute("ugoreduction", tr, br));
+                Assert.Null(AutoCAD_API.GetValueAttribute("NOTAG", tr, br));
+                AutoCAD_API.SetValueAttribute(tr, "UgoReduction", "ДПИ 1.7", br);
+                Assert.Equal(new[] { "ДПИ 1.7", "ДПИ 1.7" },
+                    br.AttributeCollection.Cast<ObjectId>().Select(a => ((AttributeReference)tr.GetObject(a, OpenMode.ForRead)).TextString));
+                Assert.Equal("УГО дымового извещателя А2ДПИ", AutoCAD_API.GetCurrentVisibilityName(br));
+                AutoCAD_API.SetCurrentScale(br, "1:999");
+                AutoCAD_API.SetCurrentScale(br, "1:50");
+                Assert.Equal("1:50", br.DynamicBlockReferencePropertyCollection.First(p => p.PropertyName == "M").Value);
+                tr.Commit();
+            }
+        }
+    }
+}
