@@ -12,6 +12,12 @@ namespace syvavel.Tests
     /// <summary>What AutoCAD does around a job: the active drawing, typed answers, files.</summary>
     internal static class Host
     {
+        /// <summary>Saved settings go to a temporary folder, not the user's profile.</summary>
+        static Host()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "syvavel-settings"));
+        }
+
         public static string Bin => Path.GetDirectoryName(typeof(Host).Assembly.Location);
 
         /// <summary>Starts a new drawing, or opens one of the test drawings, as the active document.</summary>
