@@ -61,7 +61,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private readonly List<ObjectId> items = new List<ObjectId>();
 
         public ObjectIdCollection() { }
-        public ObjectIdCollection(ObjectId[] ids) { items.AddRange(ids); }
         public int Count => items.Count;
         public ObjectId this[int index] => items[index];
         public int Add(ObjectId id) { items.Add(id); return items.Count - 1; }
@@ -133,7 +132,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsNewObject => db == null;
 
         public void UpgradeOpen() { }
-        public void DowngradeOpen() { }
 
         public void Erase() { Erase(true); }
 
@@ -302,8 +300,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool Has(string name) { return Find(name) != null; }
 
-        public bool Has(ObjectId id) { return records.Contains(id) && !id.IsErased; }
-
         public ObjectId this[string name]
         {
             get
@@ -389,7 +385,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public DBObject GetObject(ObjectId id, OpenMode mode) { return manager.GetObject(id, mode, false); }
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) { return manager.GetObject(id, mode, openErased); }
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer) { return manager.GetObject(id, mode, openErased); }
 
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
 
@@ -418,7 +413,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal TransactionManager(Database database) { db = database; }
 
         public Transaction TopTransaction => stack.Count == 0 ? null : stack[stack.Count - 1];
-        public int NumberOfActiveTransactions => stack.Count;
 
         public Transaction StartTransaction()
         {

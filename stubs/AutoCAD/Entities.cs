@@ -209,7 +209,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private List<Vertex> vertices = new List<Vertex>();
 
         public Polyline() { }
-        public Polyline(int vertices) { }
 
         public int NumberOfVertices => vertices.Count;
         public bool Closed { get; set; }
@@ -220,8 +219,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             vertices.Insert(index, new Vertex { Point = point, Bulge = bulge, StartWidth = startWidth, EndWidth = endWidth });
         }
 
-        public void RemoveVertexAt(int index) { vertices.RemoveAt(index); }
-
         private Vertex V(int index)
         {
             if (index < 0 || index >= vertices.Count) throw new Runtime.Exception(ErrorStatus.InvalidInput, "vertex " + index);
@@ -231,7 +228,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point2d GetPoint2dAt(int index) { return V(index).Point; }
         public Point3d GetPoint3dAt(int index) { var p = V(index).Point; return new Point3d(p.X, p.Y, Elevation); }
         public double GetBulgeAt(int index) { return V(index).Bulge; }
-        public void SetBulgeAt(int index, double bulge) { V(index).Bulge = bulge; }
         public double GetStartWidthAt(int index) { return V(index).StartWidth; }
         public double GetEndWidthAt(int index) { return V(index).EndWidth; }
 
@@ -285,7 +281,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public double Length => Pieces().Sum(p => p.Length);
 
-        public Point3d StartPoint => GetPoint3dAt(0);
         public Point3d EndPoint => Closed ? GetPoint3dAt(0) : GetPoint3dAt(vertices.Count - 1);
 
         public Point3d GetPointAtDist(double dist)

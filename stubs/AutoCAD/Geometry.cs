@@ -92,8 +92,6 @@ namespace Autodesk.AutoCAD.Geometry
             return new Matrix3d(r);
         }
 
-        public Vector3d Translation => new Vector3d(M[3], M[7], M[11]);
-
         internal Point3d Apply(Point3d p)
         {
             var a = M;
@@ -115,7 +113,6 @@ namespace Autodesk.AutoCAD.Geometry
         public LineSegment3d(Point3d start, Point3d end) { StartPoint = start; EndPoint = end; }
         public Point3d StartPoint { get; }
         public Point3d EndPoint { get; }
-        public double Length => StartPoint.DistanceTo(EndPoint);
     }
 
     /// <summary>
