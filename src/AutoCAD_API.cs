@@ -147,8 +147,9 @@ namespace syvavel
                 curveArc.GetParameterOf(curveArc.EndPoint));
             // Step count is the whole number of chord steps that fit in the arc length. For
             // example, a 20 m arc with 4 m steps gives i = 0..5, so six points, with the last one
-            // landing on the arc end.
-            for (int i = 0; i <= Math.Truncate(lengthArc/arcLength); i++)
+            // landing on the arc end. A radius of 1 gives a zero step and, like a smaller radius,
+            // no points.
+            for (int i = 0; arcLength > 0 && i <= Math.Truncate(lengthArc/arcLength); i++)
             {
                 // Points are measured by distance along the whole source polyline from the arc's
                 // start vertex. This works only if the distance from that vertex to the arc end
@@ -374,9 +375,9 @@ namespace syvavel
                     }
                     catch
                     {
-                        // Any failure rolls back the transaction, and the exception is swallowed,
-                        // so the caller gets no signal that removal failed.
+                        // Any failure rolls back the transaction and is passed on to the caller.
                         Tx.Abort();
+                        throw;
                     }
                 }
                 
@@ -430,10 +431,9 @@ namespace syvavel
                 // Only lightweight polylines (AcDbPolyline) are kept. Old-style 2D and 3D
                 // polylines in the selection are ignored.
                 var itemPolyLine = acSSet.GetObjectIds().Where(x => x.ObjectClass.Name == "AcDbPolyline");
+                using (acDoc.LockDocument())
                 using (Transaction Tx = acCurDb.TransactionManager.StartTransaction())
                 {
-                    // The lock returned here is never disposed.
-                    acDoc.LockDocument();
                     if (itemPolyLine.Any())
                     {
                         // The polylines are opened inside a transaction that is committed on
@@ -481,9 +481,9 @@ namespace syvavel
                     return itemLinesList;
                 }
 
+                using (acDoc.LockDocument())
                 using (Transaction Tx = acCurDb.TransactionManager.StartTransaction())
                 {
-                    acDoc.LockDocument();
                     // This check is always true here, because an empty result already returned
                     // above.
                     if (itemPolyLine.Any())

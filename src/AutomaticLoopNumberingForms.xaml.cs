@@ -210,15 +210,15 @@ namespace syvavel
         {
             btnConnect.Visibility = Visibility.Hidden;
             btnNumbering.Visibility = Visibility.Hidden;
+            txtPanelNumber.Text = "Панель не найдена";
             // Re-runs the search so the panel list and loop data are rebuilt from the changed
-            // drawing; the field resets below must follow it, because the search writes its own
-            // values into the same fields.
+            // drawing; the field resets below follow it, and the panel number stays as the
+            // search found it.
             btnSearch_Click(null, null);
             cbPanel.SelectedIndex = 0;
             txtLength.Text = "0";
             txtCableBrand.Text = "Марка кабеля";
             txtLoop.Text = "Не определена";
-            txtPanelNumber.Text = "Панель не найдена";
             Row15.Height = new GridLength(0);
             Row16.Height = new GridLength(0);
             txtTitkeLoop1.Text = "Начало нумерации";

@@ -107,6 +107,7 @@ namespace syvavel
 
         private void CableMagazine_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject -= this.OnActivityStatusChangeProjec;
             EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject +=
                    new EventHandler<object>(this.OnActivityStatusChangeProjec);
 
@@ -204,10 +205,16 @@ namespace syvavel
                             foreach (DrawingsForProcessing item in drawingsForProcessing)
                             {
                                 bool procesDrawing = BuildingCableMagazine.CollectionOfBlocksAndlinesFromDrawing(item);
-                                // The indexer assumes CollectionOfBlocksAndlinesFromDrawing has
-                                // already added an entry under item.NameDrawing to both
-                                // dictionaries. Without that entry this lookup throws instead of
-                                // reporting an empty result.
+                                // A drawing that could not be read has no entry under
+                                // item.NameDrawing in either dictionary, so it is reported before
+                                // the lookups below.
+                                if (!procesDrawing)
+                                {
+                                    item.StatusMessage = "Файл удален, обработка не возможно.";
+                                    item.IsChanged = true;
+                                    item.ProcessingStatus = false;
+                                    continue;
+                                }
                                 if (!BuildingCableMagazine.cablesLoopForStatements[item.NameDrawing].Any())
                                 {
                                     item.StatusMessage = "Чертёж был обработан с ошибкой, кабель не найден. Проверти слой кабеля и попробуйте попытку сново";
@@ -284,10 +291,19 @@ namespace syvavel
                     string destinationPath = ProjectCurrent.ProjectPath + "\\" + projectPath + " - Стадия " + ProjectCurrent.ProjectStage + "\\" + sectionWork.ShortName + "\\02 - DWG\\КЖ.dwg";
                     // Overwrites any existing КЖ.dwg in the section folder with a fresh template
                     // copy before it is filled.
+                    // The section folder is created when it is missing, as for a project of stage П.
+                    Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
                     File.Copy(templateOfDrawing, destinationPath, true);
                     foreach (DrawingsForProcessing item in drawingsForProcessing)
                     {
                         bool procesDrawing = BuildingCableMagazine.CollectionOfBlocksAndlinesFromDrawing(item);
+                        if (!procesDrawing)
+                        {
+                            item.StatusMessage = "Файл удален, обработка не возможно.";
+                            item.IsChanged = true;
+                            item.ProcessingStatus = false;
+                            continue;
+                        }
 
                         if (!BuildingCableMagazine.cablesLoopForStatements[item.NameDrawing].Any())
                         {

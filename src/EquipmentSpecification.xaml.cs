@@ -111,8 +111,9 @@ namespace syvavel
 
         private void CableMagazine_Loaded(object sender, RoutedEventArgs e)
             {
-            // Subscribes on every Loaded event, so the handler follows project switches made while
-            // the panel exists.
+            // Subscribes once, however often the panel is loaded, so the handler follows project
+            // switches made while the panel exists.
+            EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject -= OnActivityStatusChangeProjec;
             EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject += OnActivityStatusChangeProjec;
 
             cbSettingZIP.ItemsSource = new List<string> { "Да", "Нет" };
@@ -207,6 +208,15 @@ namespace syvavel
                             foreach (var item in drawingsForProcessing)
                                 {
                                 var statusDrawing = BuildingCableMagazine.CollectionOfBlocksAndlinesFromDrawing(item);
+                                // A drawing that could not be read has no entry in the lists, so
+                                // it is reported before the lookups below.
+                                if (!statusDrawing)
+                                    {
+                                    item.StatusMessage = "Файл удален, обработка не возможно.";
+                                    item.IsChanged = true;
+                                    item.ProcessingStatus = false;
+                                    continue;
+                                    }
                                 // A drawing without cables is a failure. If it also has no
                                 // equipment, a second line is appended so both problems are shown.
                                 if (!BuildingCableMagazine.cablesLoopForStatements[item.NameDrawing].Any())//Если чертеж обработан с ошибкой нет кабеля
@@ -273,10 +283,20 @@ namespace syvavel
                                         "\\" + sectin.ShortName + "\\02 - DWG\\Спецификация.dwg";
                         //Заполняем не заполненные данные с чертежей,
                         //Обрабатываем чертежи
+                        // The section folder is created when it is missing, as for a project of
+                        // stage П.
+                        Directory.CreateDirectory(Path.GetDirectoryName(initialDirectory));
                         File.Copy(filePathSetu, initialDirectory, true);
                         foreach (var drawing in drawingsForProcessing)
                             {
                             var statusDrawing = BuildingCableMagazine.CollectionOfBlocksAndlinesFromDrawing(drawing);
+                            if (!statusDrawing)
+                                {
+                                drawing.StatusMessage = "Файл удален, обработка не возможно.";
+                                drawing.IsChanged = true;
+                                drawing.ProcessingStatus = false;
+                                continue;
+                                }
                             if (!BuildingCableMagazine.cablesLoopForStatements[drawing.NameDrawing].Any())//Если чертеж обработан с ошибкой нет кабеля
                                 {
                                 drawing.StatusMessage = "Чертеж был обработан с ошибкой, кабель не найден. Проверти слой кабеля и попробуйте попытку сново";

@@ -128,12 +128,12 @@ namespace syvavel
                 dialog.SelectedPath = txtPath.Text;
             }
 
-            // On Cancel the field reverts to the project path, or to the placeholder when there is
-            // no project.
+            // On Cancel the field reverts to the project path, keeps the path already chosen for a
+            // new project, or shows the placeholder when there is no project.
             if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.Cancel)
                 txtPath.Text = dialog.SelectedPath;
             else
-                txtPath.Text = ProjectCurrent != null ? ProjectCurrent.ProjectPath : "Путь не указан";
+                txtPath.Text = ProjectCurrent != null ? ProjectCurrent.ProjectPath ?? txtPath.Text : "Путь не указан";
         }
 
         // ДОБАВИТЬ НОВЫЙ РАЗДЕЛ В ПРОЕКТ
@@ -187,6 +187,7 @@ namespace syvavel
         private void btnOpenSections_Click(object sender, RoutedEventArgs e)
         {
             var section = DataTableSections.SelectedItem as ProjectSectionsWorking;
+            if (section == null) return;
             // Stage code "Р" maps to folder prefix "05" and any other code to "04". With a "Р"
             // project at C:\Proj and a section with ShortName S, the folder is C:\Proj\05 - Стадия
             // Р\S. This must match the folder layout created on disk.
@@ -348,9 +349,20 @@ namespace syvavel
                 if (ProjectCurrent != null && ProjectCurrent.ProjectSectionsWorkingCollection != null && ProjectCurrent.ProjectSectionsWorkingCollection.Any())
                     DataTableSections.ItemsSource = ProjectCurrent.ProjectSectionsWorkingCollection.OrderBy(x => x.Title);
 
-                txtTitel.Text = "Описание активного проекта";
-                btnEditProtjec.Visibility = Visibility.Visible;
-                btnAddProtjec.Visibility = Visibility.Hidden;
+                if (ProjectCurrent != null)
+                {
+                    txtTitel.Text = "Описание активного проекта";
+                    btnEditProtjec.Visibility = Visibility.Visible;
+                    btnAddProtjec.Visibility = Visibility.Hidden;
+                }
+                else
+                {
+                    // No project is active, so the form starts a blank new project again.
+                    ProjectCurrent = new ProjectDescription();
+                    DataContext = ProjectCurrent;
+                    DataTableSections.ItemsSource = ProjectCurrent.ProjectSectionsWorkingCollection;
+                    txtTitel.Text = "Описание нового проекта";
+                }
 
                 // Create the folder structure last, after the database rows exist.
                 ProjectDirectory.CreatingProjectDirectory(createdProject);
@@ -361,6 +373,7 @@ namespace syvavel
         private void btnChangeOfStatus_Click(object sender, RoutedEventArgs e)
         {
             var pr = DataTableProject.SelectedItem as ProjectDescription;
+            if (pr == null) return;
 
             if (ProjectConnection.Instance.ProjectCurrent != null && ProjectConnection.Instance.ProjectCurrent.ProjectId.Equals(pr.ProjectId))
             {
@@ -417,6 +430,7 @@ namespace syvavel
         private void btnDeleteProject_Click(object sender, RoutedEventArgs e)
         {
             var pr = DataTableProject.SelectedItem as ProjectDescription;
+            if (pr == null) return;
             string mess = "Удалить проект - " + pr.NamePath + "?" + "\n*Папки проекта и вся информация физически не удаляется с дисков. Удаление происходит только в базе данных проектов.";
             if (System.Windows.MessageBox.Show(mess, "Вопрос", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                 return;

@@ -68,10 +68,10 @@ namespace syvavel
             // BuildRibbonTab checks for an existing tab by Id and Title first, so a repeated call
             // does not add a second "DRAREREX Group" tab.
             BuildRibbonTab();
-            // Unsubscribes after the first ribbon item arrives so the tab is built once at
-            // startup; later rebuilds come only from the WSCURRENT change in the system-variable
-            // handler.
-            ComponentManager.ItemInitialized -= ComponentManager_ItemInitialized;
+            // Unsubscribes once the ribbon exists, so the tab is built once at startup; later
+            // rebuilds come only from the WSCURRENT change in the system-variable handler.
+            if (ComponentManager.Ribbon != null)
+                ComponentManager.ItemInitialized -= ComponentManager_ItemInitialized;
         }
 
         /* При смене темы устанавливает иконки Брендов */
@@ -92,10 +92,10 @@ namespace syvavel
                 {
                     if (newTheme != CurrentTheme)
                     {
-                        // The lookup uses the same Id that CreateRibbonTab assigns; rt is
-                        // dereferenced without a check, so this branch expects the tab to exist
-                        // when the theme changes.
+                        // The lookup uses the same Id that CreateRibbonTab assigns; without the tab
+                        // there are no icons to update.
                         RibbonTab rt = Ribbon.Tabs.FirstOrDefault(x => x.Id == "DRAREREXGroupToolbar_ID");
+                        if (rt == null) return;
                         foreach (var panel in rt.Panels)
                         {
                             // Only panels whose first item is a split button are updated; a panel

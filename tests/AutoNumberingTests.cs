@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Threading.Tasks;
+using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using syvavel.Helpers;
 using Xunit;
@@ -21,6 +23,8 @@ namespace syvavel.Tests
             // a ring: leaves the panel and comes back into it, with an arc on the way
             d.Cable(Layer, new double[] { 5, 0, 100, 0, 100, 50, 0, 50, 0, 5 }, new double[] { 0, 0.5 });
             d.Cable("0", new double[] { -50, -50, 50, 50 });
+            // a bend of radius 1 elsewhere on the loop layer: too tight to split into steps
+            d.Cable(Layer, new double[] { 300, 300, 302, 300 }, new double[] { 1 });
 
             var panels = Utils.GetAllPanels();
             var p = Assert.Single(panels);
@@ -28,7 +32,8 @@ namespace syvavel.Tests
             Assert.Equal(2.0, p.BlockScale);
             Assert.Equal("PPKM", p.BlockName);
 
-            Utils.ConnectCableToPanel(p);
+            Assert.True(Task.Run(() => Utils.ConnectCableToPanel(p)).Wait(10000));
+            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
             Assert.NotNull(p.Loop_1);
             Assert.Null(p.Loop_2);
             Assert.Equal(2, p.Loop_1.ConnectionPoints);
@@ -39,6 +44,20 @@ namespace syvavel.Tests
             // the scratch circle is gone
             Assert.DoesNotContain(Host.Open<BlockTableRecord>(SymbolUtilityServices.GetBlockModelSpaceId(doc.Database)),
                 id => id.ObjectClass.DxfName == "CIRCLE");
+        }
+
+        [Fact]
+        public void PanelsAreListedInNaturalOrder()
+        {
+            var doc = Host.NewDrawing();
+            var d = new DrawingBuilder(doc.Database);
+            var ka2 = d.Block("KA2", new[] { "УГО сетевого контроллера КА2" });
+            d.Insert(ka2, 0, 0, "УГО сетевого контроллера КА2", "КА2-10");
+            d.Insert(ka2, 100, 0, "УГО сетевого контроллера КА2", "КА");
+            d.Insert(ka2, 200, 0, "УГО сетевого контроллера КА2", "КА2-2");
+            // as AutomaticLoopNumberingForms.btnSearch_Click
+            var panels = Utils.GetAllPanels().OrderBy(x => x.NumberPanel, new NaturalSortComparer<string>(true));
+            Assert.Equal(new[] { "КА", "КА2-2", "КА2-10" }, panels.Select(x => x.NumberPanel));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using syvavel.Entity;
 using syvavel.Helpers;
@@ -78,6 +79,7 @@ namespace syvavel.Tests
                 var journal = Path.Combine(dir, "Кабельный журнал.dwg");
                 File.Copy(Host.Bin + "\\Resources\\Templates\\CableMagazine (template).dwg", journal);
                 BuildingCableMagazine.CableMagazineFilling(journal, new CableMagazineSetup(null, null, null, "10"));
+                Assert.Equal(DocumentLockMode.NotLocked, Application.DocumentManager.MdiActiveDocument.LockMode());
 
                 var db = Read(journal);
                 var tables = Tables(db);
@@ -115,6 +117,7 @@ namespace syvavel.Tests
                 var spec = Path.Combine(dir, "Спецификация.dwg");
                 File.Copy(Host.Bin + "\\Resources\\Templates\\Specification (template).dwg", spec);
                 BuildingEquipmentSpecification.SetEquipmentSpecification(spec, new EquipmentSpecificationSetup("10", "Да"));
+                Assert.Equal(DocumentLockMode.NotLocked, Application.DocumentManager.MdiActiveDocument.LockMode());
 
                 var table = Tables(Read(spec))[0];
                 var rows = Enumerable.Range(0, table.Rows.Count).Select(r => Enumerable.Range(0, 9).Select(c => table.Cells[r, c].TextString).ToArray()).ToList();
@@ -134,14 +137,36 @@ namespace syvavel.Tests
         }
 
         [Fact]
+        public void IntersectionPointWithoutSeparatorIsLeftUnset()
+        {
+            var dir = Host.TempDir();
+            try
+            {
+                var path = NumberedFloor(dir, "Этаж 1", 1);
+                var db = Application.DocumentManager.MdiActiveDocument.Database;
+                var device = Host.Open<BlockTableRecord>(SymbolUtilityServices.GetBlockModelSpaceId(db)).Cast<ObjectId>()
+                    .Single(id => AutoCAD_API.GetXData(id, "ITVnumberinloop") == "1");
+                AutoCAD_API.AddXdata(device, "ITVintersectionpoint", "997");
+                db.SaveAs(path, DwgVersion.Current);
+                Collect(path);
+                Assert.Contains(BuildingCableMagazine.equipmentsStatements["Этаж 1"], x => x.Mark == "А2ДПИ" && x.IntersectionPoint == null);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void MissingDrawingIsReportedAndNotCollected()
         {
-            Host.NewDrawing();
+            var doc = Host.NewDrawing();
             BuildingCableMagazine.equipmentsStatements.Clear();
             var output = Host.Capture(() => Assert.False(BuildingCableMagazine.CollectionOfBlocksAndlinesFromDrawing(
                 new DrawingsForProcessing { NameDrawing = "нет", FullPath = Path.Combine(Path.GetTempPath(), "нет.dwg") })));
             Assert.Contains("Файл удален", output);
             Assert.Empty(BuildingCableMagazine.equipmentsStatements);
+            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
         }
     }
 }

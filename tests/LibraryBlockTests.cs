@@ -1,5 +1,7 @@
 using System.Linq;
+using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
 using syvavel.Command;
 using syvavel.Entity;
 using syvavel.Helpers;
@@ -22,19 +24,29 @@ namespace syvavel.Tests
         public void LibraryBlockIsImportedAndPlacedUntilCancelled()
         {
             var doc = Host.NewDrawing();
-            // as RibbonCommandHandlerInsertBlock.Execute, then Utils.BlockInsert
-            Assert.Null(Utils.CheckBlockInModel("A2DPI"));
-            Utils.InsertBlockFromFile("A2DPI", Library("Detectors.dwg"));
-            var def = Utils.CheckBlockInModel("A2DPI");
-            Assert.NotNull(def);
-            Host.Type("10,20", "30,40");
-            while (Utils.BlockJigInsert(def)) { }
-            var refs = References(doc.Database, "A2DPI");
+            var scale = Properties.Settings.Default.DefaultScale;
+            BlockReference[] refs;
+            try
+            {
+                Properties.Settings.Default.DefaultScale = "1:200";
+                // as RibbonCommandHandlerInsertBlock.Execute, then Utils.BlockInsert
+                Assert.Null(Utils.CheckBlockInModel("A2DPI"));
+                Utils.InsertBlockFromFile("A2DPI", Library("Detectors.dwg"));
+                var def = Utils.CheckBlockInModel("A2DPI");
+                Assert.NotNull(def);
+                Host.Type("10,20", "30,40");
+                while (Utils.BlockJigInsert(def)) { }
+                Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
+                refs = References(doc.Database, "A2DPI");
+            }
+            finally
+            {
+                Properties.Settings.Default.DefaultScale = scale;
+            }
             Assert.Equal(2, refs.Length);
             Assert.Equal(10, refs[0].Position.X);
             Assert.Equal(40, refs[1].Position.Y);
-            Assert.Equal(Properties.Settings.Default.DefaultScale,
-                refs[0].DynamicBlockReferencePropertyCollection.First(p => p.PropertyName == "M").Value);
+            Assert.Equal("1:200", refs[0].DynamicBlockReferencePropertyCollection.First(p => p.PropertyName == "M").Value);
             var att = (AttributeReference)refs[1].AttributeCollection.Cast<ObjectId>().Single().Target();
             Assert.Equal("UGOREDUCTION", att.Tag);
             Assert.Equal(34, att.Position.X);
@@ -44,7 +56,7 @@ namespace syvavel.Tests
                 AutoCAD_API.SetValueAttribute(tr, "ugoreduction", "ДПИ 1.1", refs[0]);
                 tr.Commit();
             }
-            def.AttSync(false, true, false);
+            Utils.CheckBlockInModel("A2DPI").AttSync(false, true, false);
             using (var tr = doc.Database.TransactionManager.StartTransaction())
             {
                 Assert.Equal("ДПИ 1.1", AutoCAD_API.GetValueAttribute("UGOREDUCTION", tr, References(doc.Database, "A2DPI")[0]));
@@ -67,6 +79,26 @@ namespace syvavel.Tests
             var output = Host.Capture(() => Utils.InsertBlockFromFile("A2DPI", Library("Нет.dwg")));
             Assert.Contains("вставить блок A2DPI не возможно", output);
             Assert.Null(Utils.CheckBlockInModel("A2DPI"));
+            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
+        }
+
+        [Fact]
+        public void AttSyncKeepsTheValueOfALowercaseTag()
+        {
+            var doc = Host.NewDrawing();
+            var d = new DrawingBuilder(doc.Database);
+            var block = d.Block("MARKED", new[] { "x" });
+            using (var tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var btr = (BlockTableRecord)tr.GetObject(block, OpenMode.ForWrite);
+                btr.AppendEntity(new AttributeDefinition(new Point3d(0, -3, 0), "", "mark", "Марка", ObjectId.Null));
+                tr.Commit();
+            }
+            var id = d.Insert(block, 0, 0, "x", "А1");
+            Host.Open<BlockTableRecord>(block).AttSync(false, true, false);
+            var values = Host.Open<BlockReference>(id).AttributeCollection.Cast<ObjectId>()
+                .Select(a => (AttributeReference)a.Target()).ToDictionary(a => a.Tag, a => a.TextString);
+            Assert.Equal("А1", values["mark"]);
         }
 
         [Theory]
@@ -87,6 +119,7 @@ namespace syvavel.Tests
             var blockDelete = BlocksDelete.GetBlocksDeletes().Where(x => x.Name == "OLD").ToList();
             var m = Utils.CheckBlockInModel("ATI");
             if (m != null) Utils.RenameBlockTableRecord(m);
+            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
             Utils.InsertBlockFromFile("ATI", Library("Detectors.dwg"));
             m = Utils.CheckBlockInModel("ATI");
             foreach (var item in blockDelete) Utils.AddBlockModel(m, item.BlockRef);

@@ -1,4 +1,5 @@
 using System.Linq;
+using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using syvavel.Helpers;
 using Xunit;
@@ -38,6 +39,7 @@ namespace syvavel.Tests
             Host.Type(a.Handle + " " + b.Handle + " " + br.Handle);
             var lines = AutoCAD_API.SelectionItemLine();
             Assert.Equal(2, lines.Count);
+            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
             foreach (var line in lines) Apply(line, cables[0]);
             foreach (var line in lines.Take(1)) Apply(line, cables[1]);
 
@@ -71,6 +73,7 @@ namespace syvavel.Tests
             Assert.Empty(AutoCAD_API.GetSelectionItemLine());
             doc.Editor.SetImpliedSelection(new[] { a, br });
             Assert.Equal(a, Assert.Single(AutoCAD_API.GetSelectionItemLine()).ObjectId);
+            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace syvavel.App
 
                 foreach (var _line in lines)
                 {
-                    var xdataTitle = AutoCAD_API.GetXData(_line.ObjectId, "ITVmodelcableloop");
+                    var xdataTitle = AutoCAD_API.GetXData(_line.ObjectId, "ITVmarkcable");
                     xDataTitle.Add(xdataTitle);
                 }
 

@@ -187,9 +187,9 @@ namespace syvavel.Entity
                         if (item.TypeCode == 1000)
                         {
                             // The text is expected as "x;y", so "10.5;20" gives (10.5, 20, 0); Z
-                            // is always 0.
+                            // is always 0. Text without the separator leaves the point unset.
                             string[] arrStr = item.Value.ToString().Split(';');
-                            if (arrStr.Any())
+                            if (arrStr.Length > 1)
                             {
                                 // Parsing follows the current culture, so the decimal separator in
                                 // the stored text must match it or the value becomes 0.

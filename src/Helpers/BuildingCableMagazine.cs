@@ -31,8 +31,8 @@ namespace syvavel.Helpers
             var doc = Application.DocumentManager.MdiActiveDocument;
             if (doc == null) return false;
             using (var dbase = new Database(false, true))
+            using (doc.LockDocument())
             {
-                doc.LockDocument();
                 // The drawing is read from disk into a separate database and is not opened in the
                 // editor. If the read fails, the method reports that the file was deleted and
                 // returns false.
@@ -97,8 +97,8 @@ namespace syvavel.Helpers
             var doc = Application.DocumentManager.MdiActiveDocument;
             if (doc == null) return;
             using (var dbase = new Database(false, true))
+            using (doc.LockDocument())
             {
-                doc.LockDocument();
                 try { dbase.ReadDwgFile(FullPath, FileShare.ReadWrite, true, ""); }
                 catch { doc.Editor.WriteMessage("Файл удален, обработка не возможно.\n"); return; }
                 var ES = new List<EquipmentDescriptionStatements>();
@@ -106,10 +106,9 @@ namespace syvavel.Helpers
 
                 Table CableTableTemplate = null;
 
+                using (doc.LockDocument())
                 using (var tr = dbase.TransactionManager.StartTransaction())
                 {
-                    doc.LockDocument();
-
                     #region - (модельное пространство) Отчет по ШС и запись в таблицу -
 
                     var bt = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(dbase), OpenMode.ForWrite);
@@ -384,7 +383,7 @@ namespace syvavel.Helpers
                                     // loop filled, so they are deleted. The filled rows stay at
                                     // the top because TableIndex counts every row that was
                                     // written.
-                                    CableTable.DeleteRows(TableIndex, CableTable.Rows.Count);
+                                    CableTable.DeleteRows(TableIndex, CableTable.Rows.Count - TableIndex);
                                     // For any TableIndex from 1 to 21 this is integer division
                                     // giving 0, so only the first sheet is kept. When TableIndex
                                     // is exactly 22 the else branch runs, and it works out ceil(0)
@@ -417,7 +416,7 @@ namespace syvavel.Helpers
                                 {
                                     // If no loop produced a row, every row after the first is
                                     // deleted and only the first sheet is left.
-                                    CableTable.DeleteRows(1, CableTable.Rows.Count);
+                                    CableTable.DeleteRows(1, CableTable.Rows.Count - 1);
                                     var dictionary = dbase.LayoutDictionaryId.GetObject(OpenMode.ForRead) as DBDictionary;
                                     foreach (var entry in dictionary)
                                     {
@@ -475,7 +474,7 @@ namespace syvavel.Helpers
                             index++;
                         }
                         // This removes the template rows left after the last cable type written.
-                        CableTableTemplate.DeleteRows(tableCL.Count() + 3, CableTableTemplate.Rows.Count);
+                        CableTableTemplate.DeleteRows(tableCL.Count() + 3, CableTableTemplate.Rows.Count - (tableCL.Count() + 3));
                     }
 
                     tr.Commit();

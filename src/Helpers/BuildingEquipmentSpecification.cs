@@ -269,8 +269,8 @@ namespace syvavel.Helpers
 
 
             using (Database db = new Database(false, true))
+            using (doc.LockDocument())
             {
-                doc.LockDocument();
                 try
                 {
                     // The drawing is read into a separate database, not opened in the editor. It
@@ -285,10 +285,9 @@ namespace syvavel.Helpers
                     return;
                 }
                 ObjectId id = new ObjectId();
+                using (doc.LockDocument())
                 using (var tr = db.TransactionManager.StartTransaction())
                 {
-                    doc.LockDocument();
-
                     BlockTableRecord btr = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
 
                     foreach (ObjectId id1 in btr)
@@ -455,7 +454,7 @@ namespace syvavel.Helpers
                                 {
                                     // Rows from the first unfilled row onward are removed, which
                                     // trims the long template table to its content.
-                                    ent.DeleteRows(row, ent.Rows.Count);
+                                    ent.DeleteRows(row, ent.Rows.Count - row);
                                     // When fewer than 16 rows were used, only the sheet with tab
                                     // order 1 is kept and all later sheets are erased.
                                     if ((row / 16) <= 0)

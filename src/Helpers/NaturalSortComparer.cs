@@ -63,13 +63,15 @@ namespace syvavel.Helpers
                     return isAscending ? returnVal : -returnVal;
                 }
             }
+            // When all shared parts are equal, the string with fewer parts, the prefix, comes
+            // first.
             if (y1.Length > x1.Length)
             {
-                returnVal = 1;
+                returnVal = -1;
             }
             else if (x1.Length > y1.Length)
             {
-                returnVal = -1;
+                returnVal = 1;
             }
             else
             {

@@ -22,7 +22,7 @@ namespace syvavel.Helpers
         public static List<CableLoopDB> GetCableLoops()
         {
             //Создание соединения, входящая строка - это путь к базе данных
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             //Открываем подключение
             connection.Open();
@@ -82,7 +82,7 @@ namespace syvavel.Helpers
         /// </summary>
         public static List<DecodingGroups> GetDecodingGroups()
         {
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             connection.Open();
 
@@ -119,7 +119,7 @@ namespace syvavel.Helpers
         /// </summary>
         public static List<SectionsStages> GetSections()
         {
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             connection.Open();
 
@@ -158,7 +158,7 @@ namespace syvavel.Helpers
         /// </summary>
         public static System.Collections.ObjectModel.ObservableCollection<ProjectDescription> GetProjectDescription()
         {
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             connection.Open();
 
@@ -220,7 +220,7 @@ namespace syvavel.Helpers
         {
             // The connection is opened only after all parameters are set, just before the insert
             // runs.
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             //выполняем добавление строки в таблицу ProjectDescription
             string sqlQuery = "INSERT INTO [ProjectDescription] ([ProjectPath],[Customer],[Name],[Number],[ProjectStage],[DataCreation],[ObjectName],[ObjectAddress],[CustomerAddress],[СontactPersonFamily],[СontactPersonPost],[СontactPersonPhone],[СontactPersonEmail],[TechnicalInfo],[IdentifierInfo],[FilledFamily],[FilledPost],[FilledCompani],[FilledPhone],[FilledEmail],[Status],[NamePath],[ProjectId]) VALUES (@ProjectPath, @Customer, @Name, @Number, @ProjectStage, @DataCreation, @ObjectName, @ObjectAddress, @CustomerAddress, @СontactPersonFamily,@СontactPersonPost, @СontactPersonPhone,@СontactPersonEmail,@TechnicalInfo, @IdentifierInfo, @FilledFamily, @FilledPost, @FilledCompani, @FilledPhone, @FilledEmail, @Status,@NamePath,@ProjectId)";
@@ -270,7 +270,7 @@ namespace syvavel.Helpers
         /// </summary>
         public static ProjectDescription GetProjectCurrent()
         {
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             connection.Open();
 
@@ -370,7 +370,7 @@ namespace syvavel.Helpers
         /// </summary>
         public static List<ProjectSectionsWorking> GetProjectSectionsWorking(string ProjectId)
         {
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             connection.Open();
 
@@ -413,7 +413,7 @@ namespace syvavel.Helpers
         /// </summary>
         public static void ChangeProjectCurrent(string ProjectId, int Status)
         {
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             //выполняем добавление строки в таблицу ProjectDescription в столбец Status -> данное значение
             string sqlQuery = string.Format("UPDATE ProjectDescription SET Status={0} WHERE ProjectId = @ProjectId", Status);
@@ -435,14 +435,15 @@ namespace syvavel.Helpers
         /// </summary>
         public static void ProjectSectionsCreate(ProjectDescription projectDescription)
         {
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             //выполняем добавление строк в таблицу ProjectSectionsWorking
             string sqlQuery = "INSERT INTO [ProjectSectionsWorking] ([ProjectId],[ShortName],[Title])" +
                               "VALUES (@ProjectId, @ShortName, @Title)";
 
             // One connection is reused for all inserts; each section runs as its own statement
-            // without a transaction, so a failure partway leaves the earlier rows saved.
+            // without a transaction, so a failure partway leaves the earlier rows saved. The
+            // connection is disposed on leaving the method, also when an insert fails.
             connection.Open();
 
             // The collection must not be null. Sections are appended each time, so calling this
@@ -469,7 +470,7 @@ namespace syvavel.Helpers
         /// </summary>
         public static void ProjectSectionsDelete(ProjectDescription projectDescription)
         {
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             // Removes all sections of the project in one statement; an empty project simply
             // deletes no rows.
@@ -492,7 +493,7 @@ namespace syvavel.Helpers
         /// </summary>
         public static void ProjectDelete(ProjectDescription projectDescription)
         {
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
+            using SQLiteConnection connection = new SQLiteConnection("Data Source=" + pathDB + ";Version=3;");
 
             // Only the project row is removed; its ProjectSectionsWorking rows stay unless
             // ProjectSectionsDelete is called too, and folders on disk are not touched.

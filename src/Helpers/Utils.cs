@@ -1681,6 +1681,7 @@ namespace syvavel.Helpers
                 erase.Erase(true);
 
                 tr.Commit();
+                docLck.Dispose();
             }
             return panel;
         }
@@ -1761,7 +1762,7 @@ namespace syvavel.Helpers
                 }
                 // Existing references get their attributes brought in line with the definition
                 // after placement.
-                blockTable.AttSync(false, true, false);
+                blockTable?.AttSync(false, true, false);
             }
         }
 
@@ -1781,15 +1782,12 @@ namespace syvavel.Helpers
             }
         }
 
-        /// <summary>
-        /// The lock returned here is not disposed inside this method.
-        /// </summary>
         public static void DeleteBlockTableRecord(BlockTableRecord blockTableRecord)
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
+            using (doc.LockDocument())
             using (var tr = doc.TransactionManager.StartTransaction())
             {
-                doc.LockDocument();
                 var erase = tr.GetObject(blockTableRecord.ObjectId, OpenMode.ForWrite);
                 erase.Erase(true);
                 tr.Commit();
@@ -1800,9 +1798,9 @@ namespace syvavel.Helpers
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
+            using (doc.LockDocument())
             using (var tr = doc.TransactionManager.StartTransaction())
             {
-                doc.LockDocument();
                 var blTabRec = (BlockTableRecord)tr.GetObject(blockTableRecord.ObjectId, OpenMode.ForWrite);
                 var blockTableBlockTmp = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
                 string getName = blTabRec.Name;
@@ -1850,8 +1848,8 @@ namespace syvavel.Helpers
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
             using (var blockDb = new Database(false, true))
+            using (doc.LockDocument())
             {
-                doc.LockDocument();
                 try
                 {
                     // The file is opened with shared read/write so a copy open elsewhere does not
@@ -1899,9 +1897,9 @@ namespace syvavel.Helpers
             var doc = Application.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
             var ed = doc.Editor;
+            using (doc.LockDocument())
             using (var tr = doc.TransactionManager.StartTransaction())
             {
-                doc.LockDocument();
                 var btr = (BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite);
                 var blockRef = new BlockReference(new Point3d(), blockTableRecord.ObjectId);
                 // The reference starts at the UCS origin so the jig's positions are in the user's

@@ -55,10 +55,8 @@ namespace syvavel.Utilits
         private void _bubble_Closed(object sender, TrayItemBubbleWindowClosedEventArgs e)
         {
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            // With no active drawing the handler returns at once, and the icon stays in the tray.
-            if (null == doc) return;
-
-            if (e.CloseReason == TrayItemBubbleWindowCloseReason.HyperlinkClicked)
+            // With no active drawing no command is sent, and the icon is still removed.
+            if (null != doc && e.CloseReason == TrayItemBubbleWindowCloseReason.HyperlinkClicked)
             {
                 if (!string.IsNullOrEmpty(_commandOnLinkClick))
                 {

@@ -117,7 +117,7 @@ namespace syvavel.Utilits
                 attRef.SetAttributeFromBlock(attDef, br.BlockTransform);
                 if (atts.ContainsKey(attDef.Tag))
                 {
-                    attRef.TextString = atts[attDef.Tag.ToUpper()];
+                    attRef.TextString = atts[attDef.Tag];
                 }
                 br.AttributeCollection.AppendAttribute(attRef);
                 // The attribute is appended to the reference before it is added to the

@@ -299,6 +299,7 @@ namespace syvavel.Utilits
                 // The database is only read, so the transaction is aborted rather than committed.
                 tr.Abort();
             }
+            destDb.Dispose();
             layoutList.Sort(StringComparer.CurrentCulture);
             return layoutList;
         }
@@ -370,11 +371,11 @@ namespace syvavel.Utilits
             Database db = doc.Database;
             Editor ed = doc.Editor;
 
+            // The document has to be locked before it can be written to from outside a command
+            // context.
+            using (doc.LockDocument())
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                // The document has to be locked before it can be written to from outside a command
-                // context.
-                doc.LockDocument();
                 DBDictionary lays = tr.GetObject(db.LayoutDictionaryId, OpenMode.ForRead) as DBDictionary;
 
                 if (lays.Contains(layoutName))
@@ -432,9 +433,9 @@ namespace syvavel.Utilits
                                         PS.PlotSettingsName = lay.PlotSettingsName;
                                         PS.AddToPlotSettingsDictionary(db);
                                         tr.AddNewlyCreatedDBObject(PS, true);
-                                        DBDictionary dictcur = tr.GetObject(db.PlotSettingsDictionaryId, OpenMode.ForRead) as DBDictionary;
-                                        var plsetfound = dictcur.GetAt(lay.PlotSettingsName).GetObject(OpenMode.ForRead) as PlotSettings;
-                                        PS.CopyFrom(plsetfound);
+                                        // The drawing has no entry of that name, so the settings
+                                        // come from the source sheet itself.
+                                        PS.CopyFrom(lr);
                                     }
                                 }
                             }
@@ -499,18 +500,17 @@ namespace syvavel.Utilits
                     {
                         ownedObjIds.Add(id);
                     }
+                    using (doc.LockDocument())
                     using (Transaction tr2 = db.TransactionManager.StartTransaction())
                     {
-                        doc.LockDocument();
-
 
                         BlockTable bt = tr2.GetObject(db.BlockTableId, OpenMode.ForWrite, false) as BlockTable;
 
                         using (BlockTableRecord btr = new BlockTableRecord())
                         {
-                            // The block name number comes from the sheet count of the source file,
-                            // not the target drawing.
-                            int count = layoutDictSource.Count - 1;
+                            // The block name number comes from the sheet count of the target drawing,
+                            // as in CloneLayout, so a second import gets a new name.
+                            int count = ((DBDictionary)tr2.GetObject(db.LayoutDictionaryId, OpenMode.ForRead)).Count - 1;
                             btr.Name = "*Paper_Space" + count.ToString();
                             bt.Add(btr);
                             tr2.AddNewlyCreatedDBObject(btr, true);

@@ -93,6 +93,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public delegate void DocumentBeginCloseEventHandler(object sender, DocumentBeginCloseEventArgs e);
 
+    public enum DocumentLockMode { NotLocked = 2, Write = 4 }
+
     public class DocumentLock : IDisposable
     {
         private readonly Document doc;
@@ -118,6 +120,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public event DocumentBeginCloseEventHandler BeginDocumentClose;
 
         public DocumentLock LockDocument() { return new DocumentLock(this); }
+
+        /// <summary>Write while a lock taken by LockDocument is not yet disposed.</summary>
+        public DocumentLockMode LockMode() { return Locks > 0 ? DocumentLockMode.Write : DocumentLockMode.NotLocked; }
 
         /// <summary>Runs the string as typed on the command line.</summary>
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)
