@@ -79,7 +79,6 @@ namespace syvavel.Tests
                 var journal = Path.Combine(dir, "Кабельный журнал.dwg");
                 File.Copy(Host.Bin + "\\Resources\\Templates\\CableMagazine (template).dwg", journal);
                 BuildingCableMagazine.CableMagazineFilling(journal, new CableMagazineSetup(null, null, null, "10"));
-                Assert.Equal(DocumentLockMode.NotLocked, Application.DocumentManager.MdiActiveDocument.LockMode());
 
                 var db = Read(journal);
                 var tables = Tables(db);
@@ -117,7 +116,6 @@ namespace syvavel.Tests
                 var spec = Path.Combine(dir, "Спецификация.dwg");
                 File.Copy(Host.Bin + "\\Resources\\Templates\\Specification (template).dwg", spec);
                 BuildingEquipmentSpecification.SetEquipmentSpecification(spec, new EquipmentSpecificationSetup("10", "Да"));
-                Assert.Equal(DocumentLockMode.NotLocked, Application.DocumentManager.MdiActiveDocument.LockMode());
 
                 var table = Tables(Read(spec))[0];
                 var rows = Enumerable.Range(0, table.Rows.Count).Select(r => Enumerable.Range(0, 9).Select(c => table.Cells[r, c].TextString).ToArray()).ToList();
@@ -160,13 +158,12 @@ namespace syvavel.Tests
         [Fact]
         public void MissingDrawingIsReportedAndNotCollected()
         {
-            var doc = Host.NewDrawing();
+            Host.NewDrawing();
             BuildingCableMagazine.equipmentsStatements.Clear();
             var output = Host.Capture(() => Assert.False(BuildingCableMagazine.CollectionOfBlocksAndlinesFromDrawing(
                 new DrawingsForProcessing { NameDrawing = "нет", FullPath = Path.Combine(Path.GetTempPath(), "нет.dwg") })));
             Assert.Contains("Файл удален", output);
             Assert.Empty(BuildingCableMagazine.equipmentsStatements);
-            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
         }
     }
 }

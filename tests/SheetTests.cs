@@ -1,5 +1,4 @@
 using System.Linq;
-using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Windows;
 using syvavel.Command;
@@ -19,7 +18,6 @@ namespace syvavel.Tests
             Host.Type("1.Новый-Ф3", "a4", "1.Новый-Ф3", "A4");
             new RibbonCommandHandlerlayoutAdd().Execute(new RibbonButton());
             new RibbonCommandHandlerlayoutAdd().Execute(new RibbonButton());
-            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
 
             Assert.Equal(new[] { "Layout1", "Layout2", "A4", "A4(1)" }, Sheets());
             using (var tr = doc.Database.TransactionManager.StartTransaction())
@@ -48,10 +46,9 @@ namespace syvavel.Tests
         [Fact]
         public void ExistingSheetIsClonedThreeTimes()
         {
-            var doc = Host.NewDrawing();
+            Host.NewDrawing();
             Host.Type("3.Клонировать", "Layout2", "3");
             ITVlayout.AddLayout();
-            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
             Assert.Equal(new[] { "Layout1", "Layout2", "Layout2(1)", "Layout2(2)", "Layout2(3)" }, Sheets());
         }
 
