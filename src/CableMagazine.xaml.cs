@@ -289,10 +289,10 @@ namespace syvavel
                     // КЖ.dwg.
                     string projectPath = (ProjectCurrent.ProjectStage == "Р") ? "05" : "04";
                     string destinationPath = ProjectCurrent.ProjectPath + "\\" + projectPath + " - Стадия " + ProjectCurrent.ProjectStage + "\\" + sectionWork.ShortName + "\\02 - DWG\\КЖ.dwg";
-                    // Overwrites any existing КЖ.dwg in the section folder with a fresh template
-                    // copy before it is filled.
                     // The section folder is created when it is missing, as for a project of stage П.
                     Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
+                    // Overwrites any existing КЖ.dwg in the section folder with a fresh template
+                    // copy before it is filled.
                     File.Copy(templateOfDrawing, destinationPath, true);
                     foreach (DrawingsForProcessing item in drawingsForProcessing)
                     {

@@ -106,7 +106,6 @@ namespace syvavel.Helpers
 
                 Table CableTableTemplate = null;
 
-                using (doc.LockDocument())
                 using (var tr = dbase.TransactionManager.StartTransaction())
                 {
                     #region - (модельное пространство) Отчет по ШС и запись в таблицу -

@@ -285,7 +285,6 @@ namespace syvavel.Helpers
                     return;
                 }
                 ObjectId id = new ObjectId();
-                using (doc.LockDocument())
                 using (var tr = db.TransactionManager.StartTransaction())
                 {
                     BlockTableRecord btr = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
