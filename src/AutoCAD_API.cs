@@ -253,7 +253,7 @@ namespace syvavel
         /// <param name="blockRef">Блок ссылка</param>
         /// <param name="circleRadius">Радиус круга</param>
         /// <returns></returns>
-        public static Circle InsertCircleСenterBlock(Transaction tr, ObjectIdCollection ids, BlockTableRecord modelSpace,
+        public static Circle InsertCircleCenterBlock(Transaction tr, ObjectIdCollection ids, BlockTableRecord modelSpace,
          BlockReference blockRef, double circleRadius)
         {
             // The circle is centred on the block's insertion point, which is the centre of the

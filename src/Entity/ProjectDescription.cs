@@ -61,22 +61,22 @@ namespace syvavel.Entity
         /// <summary>
         /// Контактное лицо заказчика ФАМИЛИЯ
         /// </summary>
-        public string СontactPersonFamily { get; set; }
+        public string ContactPersonFamily { get; set; }
 
         /// <summary>
         /// Контактное лицо заказчика Должность
         /// </summary>
-        public string СontactPersonPost { get; set; }
+        public string ContactPersonPost { get; set; }
 
         /// <summary>
         /// Контактное лицо заказчика Телефон
         /// </summary>
-        public string СontactPersonPhone { get; set; }
+        public string ContactPersonPhone { get; set; }
 
         /// <summary>
         /// Контактное лицо заказчика Электронная почта
         /// </summary>
-        public string СontactPersonEmail { get; set; }
+        public string ContactPersonEmail { get; set; }
 
         /// <summary>
         /// Ответственный за технику безопасности

@@ -345,7 +345,7 @@ namespace syvavel.Helpers
                                 Orientation = System.Windows.Controls.Orientation.Vertical,
                                 Size = RibbonItemSize.Large,
                                 Image = Utils.GetBitmap(Resource.settings_16x16),
-                                LargeImage = Utils.GetBitmap(Resource.settings_32х32),
+                                LargeImage = Utils.GetBitmap(Resource.settings_32x32),
                                 ShowImage = true,
                                 ShowText = true,
                                 ToolTip = rt //ссылка подсказку

@@ -187,10 +187,10 @@ namespace syvavel.Helpers
                     ObjectName = row.ItemArray[7]?.ToString(),
                     ObjectAddress = row.ItemArray[8]?.ToString(),
                     CustomerAddress = row.ItemArray[9]?.ToString(),
-                    СontactPersonFamily = row.ItemArray[10]?.ToString(),
-                    СontactPersonPost = row.ItemArray[11]?.ToString(),
-                    СontactPersonPhone = row.ItemArray[12]?.ToString(),
-                    СontactPersonEmail = row.ItemArray[13]?.ToString(),
+                    ContactPersonFamily = row.ItemArray[10]?.ToString(),
+                    ContactPersonPost = row.ItemArray[11]?.ToString(),
+                    ContactPersonPhone = row.ItemArray[12]?.ToString(),
+                    ContactPersonEmail = row.ItemArray[13]?.ToString(),
                     TechnicalInfo = row.ItemArray[14]?.ToString(),
                     IdentifierInfo = row.ItemArray[15]?.ToString(),
                     FilledFamily = row.ItemArray[16]?.ToString(),
@@ -237,10 +237,10 @@ namespace syvavel.Helpers
             command.Parameters.AddWithValue("@ObjectName", projectDescription.ObjectName);
             command.Parameters.AddWithValue("@ObjectAddress", projectDescription.ObjectAddress);
             command.Parameters.AddWithValue("@CustomerAddress", projectDescription.CustomerAddress);
-            command.Parameters.AddWithValue("@СontactPersonFamily", projectDescription.СontactPersonFamily);
-            command.Parameters.AddWithValue("@СontactPersonPost", projectDescription.СontactPersonPost);
-            command.Parameters.AddWithValue("@СontactPersonPhone", projectDescription.СontactPersonPhone);
-            command.Parameters.AddWithValue("@СontactPersonEmail", projectDescription.СontactPersonEmail);
+            command.Parameters.AddWithValue("@СontactPersonFamily", projectDescription.ContactPersonFamily);
+            command.Parameters.AddWithValue("@СontactPersonPost", projectDescription.ContactPersonPost);
+            command.Parameters.AddWithValue("@СontactPersonPhone", projectDescription.ContactPersonPhone);
+            command.Parameters.AddWithValue("@СontactPersonEmail", projectDescription.ContactPersonEmail);
 
             command.Parameters.AddWithValue("@TechnicalInfo", projectDescription.TechnicalInfo);
             command.Parameters.AddWithValue("@IdentifierInfo", projectDescription.IdentifierInfo);
@@ -305,10 +305,10 @@ namespace syvavel.Helpers
                 ObjectName = row.ItemArray[7]?.ToString(),
                 ObjectAddress = row.ItemArray[8]?.ToString(),
                 CustomerAddress = row.ItemArray[9]?.ToString(),
-                СontactPersonFamily = row.ItemArray[10]?.ToString(),
-                СontactPersonPost = row.ItemArray[11]?.ToString(),
-                СontactPersonPhone = row.ItemArray[12]?.ToString(),
-                СontactPersonEmail = row.ItemArray[13]?.ToString(),
+                ContactPersonFamily = row.ItemArray[10]?.ToString(),
+                ContactPersonPost = row.ItemArray[11]?.ToString(),
+                ContactPersonPhone = row.ItemArray[12]?.ToString(),
+                ContactPersonEmail = row.ItemArray[13]?.ToString(),
                 TechnicalInfo = row.ItemArray[14]?.ToString(),
                 IdentifierInfo = row.ItemArray[15]?.ToString(),
                 FilledFamily = row.ItemArray[16]?.ToString(),

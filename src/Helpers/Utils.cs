@@ -1283,7 +1283,7 @@ namespace syvavel.Helpers
                                 // The temporary circle has a radius of 3.5 drawing units times the
                                 // block scale. A cable counts as attached when it crosses this
                                 // circle. At scale 2, the radius is 7.
-                                Circle centCirc = AutoCAD_API.InsertCircleСenterBlock(tr, intersecPoint, spaceModel, blRef, 3.5 * blockScale);
+                                Circle centCirc = AutoCAD_API.InsertCircleCenterBlock(tr, intersecPoint, spaceModel, blRef, 3.5 * blockScale);
                                 blockUGO.Add(new BlockIntersectionPoint { BlockRef = blRef, CircleBlock = centCirc, BlockScale = blockScale});
                             }
                         }
@@ -1629,7 +1629,7 @@ namespace syvavel.Helpers
                 }
                 
                 // Код вставляет окружность со свойствами большими чем у существующего блока по которому мы кликнули.
-                centCircle = AutoCAD_API.InsertCircleСenterBlock(tr, intersecPoint, acSpaceBlkTbl, panel.BlockRefPanel, 4.8 * panel.BlockScale);
+                centCircle = AutoCAD_API.InsertCircleCenterBlock(tr, intersecPoint, acSpaceBlkTbl, panel.BlockRefPanel, 4.8 * panel.BlockScale);
 
                 var intersecCables = new List<CableLoop>();
                 // When there are no loop-layer cables at all, the panel's existing loops are left
