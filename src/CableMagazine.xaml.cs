@@ -25,7 +25,7 @@ namespace syvavel
         private ObservableCollection<DrawingsForProcessing> drawingsForProcessing = new ObservableCollection<DrawingsForProcessing>();
         /// <summary>
         /// Snapshot taken when the control is created, and refreshed by
-        /// OnActivityStatusChangeProjec.
+        /// OnActivityStatusChangeProject.
         /// </summary>
         private ProjectDescription ProjectCurrent = ProjectConnection.Instance.ProjectCurrent;
 
@@ -107,9 +107,9 @@ namespace syvavel
 
         private void CableMagazine_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
-            EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject -= this.OnActivityStatusChangeProjec;
+            EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject -= this.OnActivityStatusChangeProject;
             EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject +=
-                   new EventHandler<object>(this.OnActivityStatusChangeProjec);
+                   new EventHandler<object>(this.OnActivityStatusChangeProject);
 
             var objListDevision = new System.Collections.Generic.List<string>() { "Подробный", "Обобщённый" };
             cbSettingView.ItemsSource = objListDevision;
@@ -138,7 +138,7 @@ namespace syvavel
             Row8.Height = new System.Windows.GridLength(0);
         }
 
-        public void OnActivityStatusChangeProjec(object sender, Object e)
+        public void OnActivityStatusChangeProject(object sender, Object e)
         {
             // Picks up the newly active project, since the field set when the control was created
             // is only a snapshot.

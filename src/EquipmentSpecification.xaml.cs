@@ -40,8 +40,8 @@ namespace syvavel
             System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
             openFileDialog.Filter = "Чертежы AutoCAD (*.dwg)|*.dwg";
             openFileDialog.Multiselect = true;
-            var sectin = cbSettingSections.SelectedItem as ProjectSectionsWorking;
-            if (sectin != null && ProjectCurrent != null)
+            var section = cbSettingSections.SelectedItem as ProjectSectionsWorking;
+            if (section != null && ProjectCurrent != null)
                 {
                 // Stage "Р" maps to the folder prefix "05", and every other stage maps to "04".
                 // For stage "Р" and section "ЭМ", the path becomes ProjectPath\05 - Стадия Р\ЭМ\02
@@ -49,7 +49,7 @@ namespace syvavel
                 string project = ProjectCurrent.ProjectStage == "Р" ? "05" : "04";
                 string initialDirectory = ProjectCurrent.ProjectPath +
                                 "\\" + project + " - Стадия " + ProjectCurrent.ProjectStage +
-                                "\\" + sectin.ShortName + "\\02 - DWG";
+                                "\\" + section.ShortName + "\\02 - DWG";
                 openFileDialog.InitialDirectory = initialDirectory;
                 }
             // Any result other than Cancel is treated as a confirmed selection.
@@ -113,8 +113,8 @@ namespace syvavel
             {
             // Subscribes once, however often the panel is loaded, so the handler follows project
             // switches made while the panel exists.
-            EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject -= OnActivityStatusChangeProjec;
-            EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject += OnActivityStatusChangeProjec;
+            EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject -= OnActivityStatusChangeProject;
+            EventSingleton<EventHandlerProject>.Instance.EventHandlerActivityStatusChangeProject += OnActivityStatusChangeProject;
 
             cbSettingZIP.ItemsSource = new List<string> { "Да", "Нет" };
             // The default is "Нет", which keeps the stock row hidden until "Да" is chosen.
@@ -138,7 +138,7 @@ namespace syvavel
                 }
             }
 
-        public void OnActivityStatusChangeProjec(object sender, object e)
+        public void OnActivityStatusChangeProject(object sender, object e)
             {
             // Re-reads the active project, because the field captured at construction does not
             // follow later project changes.
@@ -166,9 +166,9 @@ namespace syvavel
             {
             // The template ships beside the add-in assembly under Resources\Templates. Both
             // generation branches copy it over the output file before filling it.
-            string filePathSetu = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Resources\\Templates\\Specification (template).dwg";
+            string templateOfDrawing = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Resources\\Templates\\Specification (template).dwg";
             var message = "Чертежи не выбраны.";
-            var sectin = cbSettingSections.SelectedItem as ProjectSectionsWorking;
+            var section = cbSettingSections.SelectedItem as ProjectSectionsWorking;
             // An empty list stops here with a warning. Generation needs at least one drawing.
             if (drawingsForProcessing != null
                && !drawingsForProcessing.Any())
@@ -179,7 +179,7 @@ namespace syvavel
                 {
                 // Without an active project or a selected section, the project folder path cannot
                 // be built, so the user is asked for a target file instead.
-                if (ProjectCurrent == null || sectin == null)
+                if (ProjectCurrent == null || section == null)
                     {
                     message = "Активных проектов или разделов нет.\n" +
                                "Вы можете создать проект и сделать его активным в меню «Оформление» - «Менеджер проектов». Сформированный кабельный журнал автоматически попадет в папку проекта.\n" +
@@ -191,12 +191,12 @@ namespace syvavel
                         saveFileDialog.Filter = "Чертеж AutoCAD (*.dwg)|*.dwg";
                         if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.Cancel)
                             return;
-                        if (File.Exists(filePathSetu))
+                        if (File.Exists(templateOfDrawing))
                             {
                             Mouse.OverrideCursor = Cursors.Wait;
                             // The output is overwritten with a fresh copy of the template. Any
                             // earlier content of that file is lost.
-                            File.Copy(filePathSetu, saveFileDialog.FileName, true);
+                            File.Copy(templateOfDrawing, saveFileDialog.FileName, true);
                             // The shared per-drawing results are cleared so that a previous run
                             // does not leak into this specification. Afterwards they are read by
                             // NameDrawing for each processed drawing.
@@ -269,7 +269,7 @@ namespace syvavel
                     }
                 else
                     {
-                    if (File.Exists(filePathSetu))
+                    if (File.Exists(templateOfDrawing))
                         {
                         Mouse.OverrideCursor = Cursors.Wait;
                         BuildingCableMagazine.equipmentsStatements.Clear();
@@ -280,13 +280,13 @@ namespace syvavel
                         string project = ProjectCurrent.ProjectStage == "Р" ? "05" : "04";
                         string initialDirectory = ProjectCurrent.ProjectPath +
                                         "\\" + project + " - Стадия " + ProjectCurrent.ProjectStage +
-                                        "\\" + sectin.ShortName + "\\02 - DWG\\Спецификация.dwg";
+                                        "\\" + section.ShortName + "\\02 - DWG\\Спецификация.dwg";
                         //Заполняем не заполненные данные с чертежей,
                         //Обрабатываем чертежи
                         // The section folder is created when it is missing, as for a project of
                         // stage П.
                         Directory.CreateDirectory(Path.GetDirectoryName(initialDirectory));
-                        File.Copy(filePathSetu, initialDirectory, true);
+                        File.Copy(templateOfDrawing, initialDirectory, true);
                         foreach (var drawing in drawingsForProcessing)
                             {
                             var statusDrawing = BuildingCableMagazine.CollectionOfBlocksAndlinesFromDrawing(drawing);

@@ -61,16 +61,16 @@ namespace syvavel
                 cbProjectStage.Text = ProjectCurrent.ProjectStage == "Р" ? "Рабочая документация" : "Проектная документация";
                 DataTableSections.ItemsSource = ProjectCurrent.ProjectSectionsWorkingCollection.OrderBy(x => x.Title);
                 txtTitel.Text = "Описание активного проекта";
-                btnEditProtjec.Visibility = Visibility.Visible;
-                btnAddProtjec.Visibility = Visibility.Hidden;
+                btnEditProject.Visibility = Visibility.Visible;
+                btnAddProject.Visibility = Visibility.Hidden;
             }
             else
             {
                 ProjectCurrent = new ProjectDescription();
                 DataContext = ProjectCurrent;
                 txtTitel.Text = "Описание нового проекта";
-                btnEditProtjec.Visibility = Visibility.Hidden;
-                btnAddProtjec.Visibility = Visibility.Visible;
+                btnEditProject.Visibility = Visibility.Hidden;
+                btnAddProject.Visibility = Visibility.Visible;
             }
 
             // Восстанавливаем сохранённое состояние панели проектов
@@ -86,8 +86,8 @@ namespace syvavel
             txtTitel.Text = "Описание нового проекта";
             cbProjectStage.Text = "Рабочая документация";
             DataTableSections.ItemsSource = ProjectCurrent.ProjectSectionsWorkingCollection;
-            btnEditProtjec.Visibility = Visibility.Hidden;
-            btnAddProtjec.Visibility = Visibility.Visible;
+            btnEditProject.Visibility = Visibility.Hidden;
+            btnAddProject.Visibility = Visibility.Visible;
         }
 
         // Сохранение и запись в базу данных
@@ -234,8 +234,8 @@ namespace syvavel
                 Colomn0.Width = new GridLength(30);
                 txtTitleProject.Visibility = Visibility.Hidden;
                 DataTableProject.Visibility = Visibility.Hidden;
-                splitProtjec.Visibility = Visibility.Hidden;
-                broderProtjec.Visibility = Visibility.Hidden;
+                splitProject.Visibility = Visibility.Hidden;
+                borderProject.Visibility = Visibility.Hidden;
 
                 FrameBorder.Visibility = Visibility.Visible;
                 btnNewProject.Visibility = Visibility.Hidden;
@@ -247,8 +247,8 @@ namespace syvavel
                 Colomn0.Width = gridLength;
                 txtTitleProject.Visibility = Visibility.Visible;
                 DataTableProject.Visibility = Visibility.Visible;
-                splitProtjec.Visibility = Visibility.Visible;
-                broderProtjec.Visibility = Visibility.Visible;
+                splitProject.Visibility = Visibility.Visible;
+                borderProject.Visibility = Visibility.Visible;
 
                 FrameBorder.Visibility = Visibility.Hidden;
                 btnNewProject.Visibility = Visibility.Visible;
@@ -352,8 +352,8 @@ namespace syvavel
                 if (ProjectCurrent != null)
                 {
                     txtTitel.Text = "Описание активного проекта";
-                    btnEditProtjec.Visibility = Visibility.Visible;
-                    btnAddProtjec.Visibility = Visibility.Hidden;
+                    btnEditProject.Visibility = Visibility.Visible;
+                    btnAddProject.Visibility = Visibility.Hidden;
                 }
                 else
                 {
@@ -408,8 +408,8 @@ namespace syvavel
                 cbProjectStage.Text = ProjectCurrent.ProjectStage == "Р" ? "Рабочая документация" : "Проектная документация";
                 DataTableSections.ItemsSource = ProjectCurrent.ProjectSectionsWorkingCollection.OrderBy(x => x.Title);
                 txtTitel.Text = "Описание активного проекта";
-                btnEditProtjec.Visibility = Visibility.Visible;
-                btnAddProtjec.Visibility = Visibility.Hidden;
+                btnEditProject.Visibility = Visibility.Visible;
+                btnAddProject.Visibility = Visibility.Hidden;
             }
             else
             {
@@ -417,8 +417,8 @@ namespace syvavel
                 DataContext = ProjectCurrent;
                 DataTableSections.ItemsSource = ProjectCurrent.ProjectSectionsWorkingCollection;
                 txtTitel.Text = "Описание нового проекта";
-                btnEditProtjec.Visibility = Visibility.Hidden;
-                btnAddProtjec.Visibility = Visibility.Visible;
+                btnEditProject.Visibility = Visibility.Hidden;
+                btnAddProject.Visibility = Visibility.Visible;
             }
 
             // Subscribers get either the active project or an empty ProjectDescription when
@@ -449,8 +449,8 @@ namespace syvavel
             DataContext = ProjectCurrent;
             DataTableSections.ItemsSource = ProjectCurrent.ProjectSectionsWorkingCollection;
             txtTitel.Text = "Описание нового проекта";
-            btnEditProtjec.Visibility = Visibility.Hidden;
-            btnAddProtjec.Visibility = Visibility.Visible;
+            btnEditProject.Visibility = Visibility.Hidden;
+            btnAddProject.Visibility = Visibility.Visible;
 
             ProjectConnection.Instance.GetProjectCurrent();
 
@@ -461,8 +461,8 @@ namespace syvavel
                 cbProjectStage.Text = ProjectCurrent.ProjectStage == "Р" ? "Рабочая документация" : "Проектная документация";
                 DataTableSections.ItemsSource = ProjectCurrent.ProjectSectionsWorkingCollection.OrderBy(x => x.Title);
                 txtTitel.Text = "Описание активного проекта";
-                btnEditProtjec.Visibility = Visibility.Visible;
-                btnAddProtjec.Visibility = Visibility.Hidden;
+                btnEditProject.Visibility = Visibility.Visible;
+                btnAddProject.Visibility = Visibility.Hidden;
             }
         }
 

@@ -23,11 +23,11 @@ namespace syvavel
 
         void ReplacingBlocksWithTheRightBlocks_Loaded(object sender, RoutedEventArgs e)
         {
-            // "ППК" must be a key of Utils.blocksDescriptioPanel and match the group item in the
+            // "ППК" must be a key of Utils.blocksDescriptionPanel and match the group item in the
             // XAML.
             cbBlockGroup.Text = "ППК";
 
-            var blocksInsert = Utils.blocksDescriptioPanel["ППК"].Select(x => x.Name).ToList();
+            var blocksInsert = Utils.blocksDescriptionPanel["ППК"].Select(x => x.Name).ToList();
 
             cbBlockInsert.ItemsSource = blocksInsert;
             cbBlockInsert.SelectedIndex = 0;
@@ -35,15 +35,15 @@ namespace syvavel
 
             // The replace combo and OK stay hidden until at least one block to replace is found;
             // btnSearch_Click repeats this.
-            cbBlockReplac.Visibility = Visibility.Hidden;
+            cbBlockReplace.Visibility = Visibility.Hidden;
             btnOK.Visibility = Visibility.Hidden;
 
             if (blocksDeletes.Any())
             {
-                cbBlockReplac.ItemsSource = blocksDeletes;
-                cbBlockReplac.SelectedIndex = 0;
+                cbBlockReplace.ItemsSource = blocksDeletes;
+                cbBlockReplace.SelectedIndex = 0;
 
-                cbBlockReplac.Visibility = Visibility.Visible;
+                cbBlockReplace.Visibility = Visibility.Visible;
                 btnOK.Visibility = Visibility.Visible;
             }
 
@@ -56,7 +56,7 @@ namespace syvavel
             // a string.
             TextBlock laySelected = cbBlockGroup.SelectedItem as TextBlock;
 
-            List<string> blocksInsert = Utils.blocksDescriptioPanel[laySelected.Text].Select(x => x.Name).ToList();
+            List<string> blocksInsert = Utils.blocksDescriptionPanel[laySelected.Text].Select(x => x.Name).ToList();
 
             cbBlockInsert.ItemsSource = blocksInsert;
             cbBlockInsert.SelectedIndex = 0;
@@ -66,13 +66,13 @@ namespace syvavel
         {
             Mouse.OverrideCursor = Cursors.Wait;
 
-            var nameDelete = cbBlockReplac.SelectedItem.ToString();
+            var nameDelete = cbBlockReplace.SelectedItem.ToString();
             var nameReplacing = cbBlockInsert.SelectedItem.ToString();
             var isDelete = (cbQuestion.SelectedItem as TextBlock).Text;
 
             TextBlock laySelected = cbBlockGroup.SelectedItem as TextBlock;
 
-            var blockDescription = Utils.blocksDescriptioPanel[laySelected.Text].FirstOrDefault(x => x.Name == nameReplacing);
+            var blockDescription = Utils.blocksDescriptionPanel[laySelected.Text].FirstOrDefault(x => x.Name == nameReplacing);
 
             List<BlocksDelete> blocksData = BlocksDelete.GetBlocksDeletes();
             // Where is lazy; it is enumerated at both the insert loop and the delete, over the
@@ -122,15 +122,15 @@ namespace syvavel
 
             var blocksDeletes = BlocksDelete.GetNameBlocksDeletes().OrderBy(x => x);
 
-            cbBlockReplac.Visibility = Visibility.Hidden;
+            cbBlockReplace.Visibility = Visibility.Hidden;
             btnOK.Visibility = Visibility.Hidden;
 
             if (blocksDeletes.Any())
             {
-                cbBlockReplac.ItemsSource = blocksDeletes;
-                cbBlockReplac.SelectedIndex = 0;
+                cbBlockReplace.ItemsSource = blocksDeletes;
+                cbBlockReplace.SelectedIndex = 0;
 
-                cbBlockReplac.Visibility = Visibility.Visible;
+                cbBlockReplace.Visibility = Visibility.Visible;
                 btnOK.Visibility = Visibility.Visible;
             }
             Mouse.OverrideCursor = null;

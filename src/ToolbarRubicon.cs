@@ -459,7 +459,7 @@ namespace syvavel
         }
 
         [CommandMethod("_itvlayout")]
-        public void MyCommand3()
+        public void AddLayout()
         {
             Utilits.ITVlayout.AddLayout();
         }

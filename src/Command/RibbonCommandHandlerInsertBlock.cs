@@ -43,48 +43,48 @@ namespace syvavel.Command
             {
                 var button = parameter as RibbonButton;
 
-                // Button names are the keys into Utils.blocksDescriptio, so renaming a button
+                // Button names are the keys into Utils.blocksDescription, so renaming a button
                 // breaks its lookup.
                 switch (button.Name)
                 {
                     // For these four document buttons PathBlocks holds a file opened with its
                     // associated program rather than a block drawing.
                     case "Типовые проекты":
-                        if (Utils.blocksDescriptio.ContainsKey(button.Name))
+                        if (Utils.blocksDescription.ContainsKey(button.Name))
                         {
-                            BlocksDescription blockDescri = Utils.blocksDescriptio[button.Name];
+                            BlocksDescription blockDescri = Utils.blocksDescription[button.Name];
                             Process.Start(blockDescri.PathBlocks);
                         }
                         break;
                     case "Рекомендации по применению":
-                        if (Utils.blocksDescriptio.ContainsKey(button.Name))
+                        if (Utils.blocksDescription.ContainsKey(button.Name))
                         {
-                            BlocksDescription blockDescri = Utils.blocksDescriptio[button.Name];
+                            BlocksDescription blockDescri = Utils.blocksDescription[button.Name];
                             Process.Start(blockDescri.PathBlocks);
                         }
                         break;
                     case "Техническая поддержка":
-                        if (Utils.blocksDescriptio.ContainsKey(button.Name))
+                        if (Utils.blocksDescription.ContainsKey(button.Name))
                         {
-                            BlocksDescription blockDescri = Utils.blocksDescriptio[button.Name];
+                            BlocksDescription blockDescri = Utils.blocksDescription[button.Name];
                             Process.Start(blockDescri.PathBlocks);
                         }
                         break;
                     case "Информация о компании":
-                        if (Utils.blocksDescriptio.ContainsKey(button.Name))
+                        if (Utils.blocksDescription.ContainsKey(button.Name))
                         {
-                            BlocksDescription blockDescri = Utils.blocksDescriptio[button.Name];
+                            BlocksDescription blockDescri = Utils.blocksDescription[button.Name];
                             Process.Start(blockDescri.PathBlocks);
                         }
                         break;
                     default:
                         // A name missing from the dictionary is ignored silently.
-                        if (Utils.blocksDescriptio.ContainsKey(button.Name))
+                        if (Utils.blocksDescription.ContainsKey(button.Name))
                         {
                             // Set before insertion so the jig knows which description it is
                             // placing.
                             Utils.BlockJigInsertName = button.Name;
-                            BlocksDescription blockDescri = Utils.blocksDescriptio[button.Name];
+                            BlocksDescription blockDescri = Utils.blocksDescription[button.Name];
 
                             BlockTableRecord blockTableRecord = Utils.CheckBlockInModel(blockDescri.NameBlock);
 

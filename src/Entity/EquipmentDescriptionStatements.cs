@@ -204,15 +204,15 @@ namespace syvavel.Entity
         }
 
         /// <summary>
-        /// Номер в кольце
+        /// Направление нумерации шлейфа
         /// </summary>
-        private int? _NumberinGordeBy;
+        private int? _NumberingOrderBy;
         /// <summary>
-        /// Номер в кольце
+        /// Направление нумерации шлейфа
         /// </summary>
-        public int? NumberinGordeBy
+        public int? NumberingOrderBy
         {
-            get { return _NumberinGordeBy; }
+            get { return _NumberingOrderBy; }
             set
             {
                 ResultBuffer rb = BlockRef.GetXDataForApplication("ITVnumberingordeby");
@@ -223,7 +223,7 @@ namespace syvavel.Entity
                         if (item.TypeCode == 1000)
                         {
                             int.TryParse(item.Value.ToString(), out int number);
-                            _NumberinGordeBy = number;
+                            _NumberingOrderBy = number;
                         }
                     }
                 }
@@ -412,7 +412,7 @@ namespace syvavel.Entity
             Feature = null;
             Eqcode = null;
             NameBlock = null;
-            NumberinGordeBy = null;
+            NumberingOrderBy = null;
             NumberinLoop = null;
             NumberSegmentInstallation = null;
             IntersectionPoint = null;

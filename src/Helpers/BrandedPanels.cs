@@ -24,13 +24,13 @@ namespace syvavel.Helpers
             // Resource.TetlesPanel.
             var listRP = new List<RibbonPanel>();
             // Titles are separated by ';'. Each one must match a case below or a key in
-            // Utils.blocksDescriptioPanel exactly, including case and any spaces, or its panel
+            // Utils.blocksDescriptionPanel exactly, including case and any spaces, or its panel
             // stays empty.
             var panelns = Resource.TetlesPanel.Split(';');
             // The block descriptions are loaded only when the dictionary is empty, so later calls
             // reuse what is already there. The default branch below needs them before the loop
             // starts.
-            if (!Utils.blocksDescriptioPanel.Any()) Utils.SetBlocksDescription();
+            if (!Utils.blocksDescriptionPanel.Any()) Utils.SetBlocksDescription();
             foreach (var item in panelns)
             {
                 //Создаем источник для панели
@@ -385,7 +385,7 @@ namespace syvavel.Helpers
                     default:
                         // A title with no matching block group is skipped, and its panel stays
                         // empty.
-                        if (Utils.blocksDescriptioPanel.ContainsKey(item))
+                        if (Utils.blocksDescriptionPanel.ContainsKey(item))
                         {
                             //загружаем кнопки блоков
                             var panelButton = new RibbonSplitButton
@@ -402,7 +402,7 @@ namespace syvavel.Helpers
 
 
                             // The buttons follow the order of the descriptions in the group.
-                            var blocksdescription = Utils.blocksDescriptioPanel[item];
+                            var blocksdescription = Utils.blocksDescriptionPanel[item];
                             foreach (var blockDescription in blocksdescription)
                             {
                                 // The help link is set only when help is enabled, so HelpSource is
@@ -426,12 +426,12 @@ namespace syvavel.Helpers
 
                                 panelButton.Items.Add(rb);
 
-                                // Utils.blocksDescriptio is keyed by block Name. If the same name
+                                // Utils.blocksDescription is keyed by block Name. If the same name
                                 // appears in several groups, or this method runs again, the first
                                 // description stays and Add never hits a duplicate key.
-                                if (!Utils.blocksDescriptio.ContainsKey(blockDescription.Name))
+                                if (!Utils.blocksDescription.ContainsKey(blockDescription.Name))
                                 {
-                                    Utils.blocksDescriptio.Add(blockDescription.Name, blockDescription);
+                                    Utils.blocksDescription.Add(blockDescription.Name, blockDescription);
                                 }
                             }
                             panelSource.Items.Add(panelButton);

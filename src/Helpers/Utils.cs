@@ -24,9 +24,9 @@ namespace syvavel.Helpers
     {
         private const string annoScalesDict = "ACDB_ANNOTATIONSCALES";
 
-        public static Dictionary<string, BlocksDescription> blocksDescriptio = new Dictionary<string, BlocksDescription>();
+        public static Dictionary<string, BlocksDescription> blocksDescription = new Dictionary<string, BlocksDescription>();
 
-        public static Dictionary<string, List<BlocksDescription>> blocksDescriptioPanel = new Dictionary<string, List<BlocksDescription>>();
+        public static Dictionary<string, List<BlocksDescription>> blocksDescriptionPanel = new Dictionary<string, List<BlocksDescription>>();
 
         public static string BlockJigInsertName = null;
 
@@ -102,7 +102,7 @@ namespace syvavel.Helpers
             string entryDllAssemblyLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "";
 
             //Инициализация Извещатели.
-            blocksDescriptioPanel.Add("Извещатели", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("Извещатели", new List<BlocksDescription>
             {
                 new BlocksDescription
                 { 
@@ -306,7 +306,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация ППк.
-            blocksDescriptioPanel.Add("ППК", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("ППК", new List<BlocksDescription>
             {
                 new BlocksDescription
                 {
@@ -357,7 +357,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация RS-485.
-            blocksDescriptioPanel.Add("RS485", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("RS485", new List<BlocksDescription>
             {
                 new BlocksDescription
                 {
@@ -472,7 +472,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация Защита.
-            blocksDescriptioPanel.Add("Защита", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("Защита", new List<BlocksDescription>
             {
                 new BlocksDescription
                 {
@@ -610,7 +610,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация Расширители.
-            blocksDescriptioPanel.Add("Расширители", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("Расширители", new List<BlocksDescription>
             {
                 new BlocksDescription
                 {
@@ -670,7 +670,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация Тушение.
-            blocksDescriptioPanel.Add("Тушение", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("Тушение", new List<BlocksDescription>
             {
                 new BlocksDescription
                 {
@@ -755,7 +755,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация Реле.
-            blocksDescriptioPanel.Add("Реле", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("Реле", new List<BlocksDescription>
             {
                 new BlocksDescription
                 { 
@@ -911,7 +911,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация ИБП.
-            blocksDescriptioPanel.Add("ИБП", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("ИБП", new List<BlocksDescription>
             {
                 new BlocksDescription
                 { 
@@ -973,7 +973,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация Оповещение.
-            blocksDescriptioPanel.Add("Оповещение", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("Оповещение", new List<BlocksDescription>
             {
                 new BlocksDescription
                 { 
@@ -1006,7 +1006,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация Шлейфы.
-            blocksDescriptioPanel.Add("Шлейфы", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("Шлейфы", new List<BlocksDescription>
             {
                 new BlocksDescription
                 {
@@ -1089,7 +1089,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация Архив.
-            blocksDescriptioPanel.Add("Архив", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("Архив", new List<BlocksDescription>
             {
                 new BlocksDescription
                 { 
@@ -1165,7 +1165,7 @@ namespace syvavel.Helpers
             });
 
             //Инициализация База знаний.
-            blocksDescriptioPanel.Add("База знаний", new List<BlocksDescription>
+            blocksDescriptionPanel.Add("База знаний", new List<BlocksDescription>
             {
                 new BlocksDescription
                 {
@@ -1739,10 +1739,10 @@ namespace syvavel.Helpers
         /// </summary>
         public static void BlockInsert()
         {
-            if (blocksDescriptio.ContainsKey(BlockJigInsertName))
+            if (blocksDescription.ContainsKey(BlockJigInsertName))
             {
                 var doc = Application.DocumentManager.MdiActiveDocument;
-                var obg = blocksDescriptio[BlockJigInsertName];
+                var obg = blocksDescription[BlockJigInsertName];
                 var blockTable = CheckBlockInModel(obg.NameBlock);
                 if (blockTable == null)
                 {

@@ -25,7 +25,7 @@ namespace syvavel.Utilits
     class ITVlayout
     {
         /// <summary>
-        /// Full path of the bundled frames drawing; it must be set before LisetxternalLayout or
+        /// Full path of the bundled frames drawing; it must be set before ListExternalLayout or
         /// ImportLayout reads it, so the import branches assign it first.
         /// </summary>
         public static string Frames = "";
@@ -233,7 +233,7 @@ namespace syvavel.Utilits
             if (null == doc)
                 return layoutName;
             Editor ed = doc.Editor;
-            List<string> listLayout = LisetxternalLayout();
+            List<string> listLayout = ListExternalLayout();
             PromptResult pr = null;
             if (listLayout.Count > 0)
             {
@@ -268,7 +268,7 @@ namespace syvavel.Utilits
         }
 
         //Метод для получения списка и леяутов внешнего листа
-        public static List<string> LisetxternalLayout()
+        public static List<string> ListExternalLayout()
         {
             List<string> layoutList = new List<string>();
             var doc = Autodesk.AutoCAD.ApplicationServices.
@@ -342,13 +342,13 @@ namespace syvavel.Utilits
             string indLayoutName = string.Empty;
             string pattern = " [(].[)]$";
             Regex rgx = new Regex(pattern);
-            string indNmae = "";
+            string indName = "";
             while (true)
             {
-                if (listLayout.Contains(layoutName + indNmae))
+                if (listLayout.Contains(layoutName + indName))
                 {
                     indLayoutName = string.Format("({0})", indLayout);
-                    indNmae = indLayoutName;
+                    indName = indLayoutName;
                     indLayout++;
                 }
                 else
@@ -356,7 +356,7 @@ namespace syvavel.Utilits
                     break;
                 }
             }
-            return layoutName + indNmae;
+            return layoutName + indName;
         }
 
         //Метод клонирования леяута в текущий чертеж
