@@ -25,7 +25,6 @@ namespace syvavel
                 DynamicBlockReferencePropertyCollection pc = blockRef.DynamicBlockReferencePropertyCollection;
                 foreach (DynamicBlockReferenceProperty prop in pc)
                 {
-                    Object[] values = prop.GetAllowedValues();
                     if (prop.PropertyName == "V")
                     {
                         if (!prop.ReadOnly)
@@ -76,7 +75,6 @@ namespace syvavel
                 DynamicBlockReferencePropertyCollection pc = blockRef.DynamicBlockReferencePropertyCollection;
                 foreach (DynamicBlockReferenceProperty prop in pc)
                 {
-                    Object[] values = prop.GetAllowedValues();
                     if (prop.PropertyName == "L")
                     {
                         if (!prop.ReadOnly)
@@ -392,7 +390,6 @@ namespace syvavel
         {
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            Editor acEd = acDoc.Editor;
 
             List<string> result = new List<string>();
 

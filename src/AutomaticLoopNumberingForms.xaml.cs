@@ -72,7 +72,7 @@ namespace syvavel
             {
                 // Takes the first digit run only, e.g. "ППК2-15" gives "2".
                 var matchCollection = Regex.Matches(select.NumberPanel, @"\d+");
-                var panelNum = matchCollection.Count == 0 ? "Нет номера" : matchCollection[0].Value.ToString();
+                var panelNum = matchCollection.Count == 0 ? "Нет номера" : matchCollection[0].Value;
                 txtPanelNumber.Text = panelNum;
             }
             btnNumbering.Visibility = Visibility.Hidden;
@@ -237,7 +237,7 @@ namespace syvavel
             if (select != null)
             {
                 var matchCollection = Regex.Matches(select.NumberPanel, @"\d+");
-                txtPanelNumber.Text = matchCollection.Count == 0 ? "Нет номера" : matchCollection[0].Value.ToString();
+                txtPanelNumber.Text = matchCollection.Count == 0 ? "Нет номера" : matchCollection[0].Value;
                 cbNumberingDirection1.SelectedIndex = 0;
                 txtStartNumber1.Text = "1";
                 txtStartNumber2.Text = "1";

@@ -59,7 +59,7 @@ namespace syvavel
                 {
                     DrawingsForProcessing newDrawing = new DrawingsForProcessing()
                     {
-                        NameDrawing = System.IO.Path.GetFileNameWithoutExtension(file.ToString()),
+                        NameDrawing = System.IO.Path.GetFileNameWithoutExtension(file),
                         FullPath = file,
                         ProcessingStatus = false,
                         IsChanged = false,

@@ -60,7 +60,7 @@ namespace syvavel
                     {
                     var newDrawing = new DrawingsForProcessing
                         {
-                        NameDrawing = Path.GetFileNameWithoutExtension(item.ToString()),
+                        NameDrawing = Path.GetFileNameWithoutExtension(item),
                         FullPath = item,
                         ProcessingStatus = false,
                         IsChanged = false

@@ -48,7 +48,6 @@ namespace syvavel
         {
             AcadApp.Core.Application.SystemVariableChanged += new AcadApp.SystemVariableChangedEventHandler(acadApp_ChangedThemeInterface);
             ComponentManager.ItemInitialized += new EventHandler<RibbonItemEventArgs>(ComponentManager_ItemInitialized);
-            var doc = AcadApp.Core.Application.DocumentManager.MdiActiveDocument;
             DataConnection.ProjectConnection.Instance.GetProjectCurrent();
         }
 

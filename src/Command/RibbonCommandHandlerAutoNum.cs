@@ -21,13 +21,10 @@ namespace syvavel.Command
 
         public void Execute(object parameter)
         {
-            Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-          
             // Only clicks coming from a ribbon button open the palette; any other parameter does
             // nothing.
             if (parameter is RibbonButton)
             {
-                var button = parameter as RibbonButton;
                 ToolbarRubicon.ShowPaletteAvtoNum();
             }
         }

@@ -20,12 +20,9 @@ namespace syvavel.Command
 
         public void Execute(object parameter)
         {
-            Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            
             // Only a ribbon button parameter opens the palette.
             if (parameter is RibbonButton)
             {
-                var button = parameter as RibbonButton;
                 ToolbarRubicon.ShowPaletteCalc();
             }
         }

@@ -20,12 +20,9 @@ namespace syvavel.Command
 
         public void Execute(object parameter)
         {
-            Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-          
             // Any parameter other than a ribbon button leaves the command without effect.
             if (parameter is RibbonButton)
             {
-                var button = parameter as RibbonButton;
                 ToolbarRubicon.ShowPaletteReplacingBlocks();
             }
         }

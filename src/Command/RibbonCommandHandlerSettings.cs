@@ -21,12 +21,9 @@ namespace syvavel.Command
 
         public void Execute(object parameter)
         {
-            Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-  
             // Any parameter other than a ribbon button does nothing.
             if (parameter is RibbonButton)
             {
-                var button = parameter as RibbonButton;
                 var global = new GlobalSettings();
                 global.ShowDialog();
             }       

@@ -24,7 +24,6 @@ namespace syvavel.Command
         {
             if (parameter is RibbonButton)
             {
-                var button = parameter as RibbonButton;
                 // The path is built from the assembly folder, so the Resources\Framework folder
                 // must be installed next to the DLL.
                 ITVlayout.Frames = $@"{Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)}\Resources\Framework\Frames(F3).dwg";

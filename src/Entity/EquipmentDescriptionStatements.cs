@@ -69,7 +69,7 @@ namespace syvavel.Entity
                 if (matchNumbers.Count > 0)
                 {
                     // A run of digits too long for int fails to parse and stores 0, not null.
-                    int.TryParse(matchNumbers[0].Value?.ToString(), out int number);
+                    int.TryParse(matchNumbers[0].Value, out int number);
                     _NumberPanel = number;
                 }
             }

@@ -447,8 +447,6 @@ namespace syvavel.Helpers
                         // one row per cable type, starting at row 3. tableCL is re-run by Count()
                         // below.
                         var tableCL = CL.Distinct(new CustomComparerProperty()).Select(x => x.MarkCable);
-                        // sumONEActual is worked out but not used in the shown code.
-                        double sumONEActual = CL.Sum(x => x.ActualLength);
                         CableTableTemplate.Cells[1, 4].TextString = string.Format("Запас {0}%, м", cableMagazineSetup.SettingStock);
 
                         int index = 3;

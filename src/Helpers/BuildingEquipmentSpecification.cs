@@ -125,7 +125,6 @@ namespace syvavel.Helpers
                     // its own if it has no devices or no cable record.
                     if (equipmentsForPanelA.Any() && cableLoopA != null) // A
                     {
-                        var lastEquipmentForPanel = equipmentsForPanelA.Last();
                         // MarkCable must not be null here, because Split is called on it.
                         var cableSize = cableLoopA.MarkCable.Split(' ');
                         // Длина линиии расчете по плану
@@ -176,7 +175,6 @@ namespace syvavel.Helpers
                     // Loop B uses the same steps and allowances as loop A.
                     if (equipmentsForPanelB.Any() && cableLoopB != null) // B
                     {
-                        var lastEquipmentForPanel = equipmentsForPanelB.Last();
                         var cableSize = cableLoopB.MarkCable.Split(' ');
                         // Длина линиии расчете по плану
                         var lengthLPlan = cableLoopB.Length / 1000; // метров/угол  на
@@ -284,7 +282,6 @@ namespace syvavel.Helpers
                     doc.Editor.WriteMessage("Файл удален, обработка не возможно.\n");
                     return;
                 }
-                ObjectId id = new ObjectId();
                 using (var tr = db.TransactionManager.StartTransaction())
                 {
                     BlockTableRecord btr = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
@@ -301,7 +298,6 @@ namespace syvavel.Helpers
                                 // Row 0 is treated as the header, so writing starts at row 1. The
                                 // item number runs separately from the row index.
                                 var row = 1; var number = 1;
-                                id = ent.ObjectId;
 
                                 foreach (var group in eqGroups)
                                 {

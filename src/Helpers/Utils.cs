@@ -1574,7 +1574,6 @@ namespace syvavel.Helpers
 
             var doc = Application.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
-            var ed = doc.Editor;
             var intersecPoint = new ObjectIdCollection();
             var cableLoopCollection = new List<CableLoop>();          
             Circle centCircle;
@@ -1695,7 +1694,6 @@ namespace syvavel.Helpers
             var panelsList = new List<ControlPanel>();
             var doc = Application.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
-            var ed = doc.Editor;
             
             using (var tr = db.TransactionManager.StartTransaction())
             {
@@ -1741,7 +1739,6 @@ namespace syvavel.Helpers
         {
             if (blocksDescription.ContainsKey(BlockJigInsertName))
             {
-                var doc = Application.DocumentManager.MdiActiveDocument;
                 var obg = blocksDescription[BlockJigInsertName];
                 var blockTable = CheckBlockInModel(obg.NameBlock);
                 if (blockTable == null)

@@ -340,8 +340,6 @@ namespace syvavel.Utilits
             int indLayout = 1;
             List<string> listLayout = ListLocalLayout();
             string indLayoutName = string.Empty;
-            string pattern = " [(].[)]$";
-            Regex rgx = new Regex(pattern);
             string indName = "";
             while (true)
             {
